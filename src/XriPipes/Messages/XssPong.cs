@@ -1,0 +1,13 @@
+namespace TalleNia.XriPipes.Messages
+{
+    public class XssPong : XriStreamingServerMessage
+    {
+        public const int OP_CODE = 0xFFFC;
+        public override int OpCode
+        {
+            get { return OP_CODE; }
+        }
+
+        public XssPong() { }   
+    }
+}
