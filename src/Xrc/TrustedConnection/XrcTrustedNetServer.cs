@@ -355,6 +355,12 @@ namespace TalleNia.Xrc.TrustedConnection
                                     }
                                 }
                             }
+                            else
+                            {
+                                // The site closed the connection.
+                                Task.Factory.StartNew(StopServer);
+                                break;
+                            }
                         }
                         catch (SocketException se)
                         {

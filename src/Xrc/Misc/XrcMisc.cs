@@ -1,0 +1,2 @@
+namespace TalleNia.Xrc.Misc
+{}
