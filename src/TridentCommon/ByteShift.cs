@@ -5,7 +5,8 @@ namespace TridentCommon
 {
     /// <summary>
     /// Byte helpers for the wire formats: big-endian (network order) puts and gets, the CRC-16-CCITT
-    /// that frames trusted-connection messages, and a hex print of a byte array.
+    /// that frames trusted-connection messages, the Fletcher-16 that checks streaming-server messages,
+    /// and a hex print of a byte array.
     /// </summary>
     public class ByteShift
     {
@@ -68,6 +69,26 @@ namespace TridentCommon
                 }
             }
             return crc;
+        }
+
+        public static ushort Fletcher16(byte[] data)
+        {
+            return Fletcher16(data, 0, data.Length);
+        }
+
+        /// <summary>
+        /// Fletcher-16: both sums modulo 255, the second sum in the high byte.
+        /// </summary>
+        public static ushort Fletcher16(byte[] buf, int offset, int count)
+        {
+            int sum1 = 0;
+            int sum2 = 0;
+            for (int i = offset; i < offset + count; i++)
+            {
+                sum1 = (sum1 + buf[i]) % 255;
+                sum2 = (sum2 + sum1) % 255;
+            }
+            return (ushort)((sum2 << 8) | sum1);
         }
 
         /// <summary>
