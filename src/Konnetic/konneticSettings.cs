@@ -320,12 +320,14 @@ namespace TalleNia.Konnetic {
             this.relationmsrp_license.Nested = true;
             this.Relations.Add(this.relationmsrp_license);
             // License has two nested parents, msrp and sip. When written as XML, a license row is
-            // placed under whichever parent its filled key points to.
+            // placed under whichever parent its filled key points to. A second nested parent is
+            // set only once its relation is in the set: before that, its foreign key has no
+            // relation, and the set refuses a second nesting.
             this.relationsip_license = new System.Data.DataRelation("sip_license", new System.Data.DataColumn[] {
                         this.tablesip.sip_IdColumn}, new System.Data.DataColumn[] {
                         this.tablelicense.sip_IdColumn}, false);
-            this.relationsip_license.Nested = true;
             this.Relations.Add(this.relationsip_license);
+            this.relationsip_license.Nested = true;
             this.relationmsrp_maximumChunkSize = new System.Data.DataRelation("msrp_maximumChunkSize", new System.Data.DataColumn[] {
                         this.tablemsrp.msrp_IdColumn}, new System.Data.DataColumn[] {
                         this.tablemaximumChunkSize.msrp_IdColumn}, false);
@@ -378,23 +380,23 @@ namespace TalleNia.Konnetic {
             this.relationsipProxyServers_add = new System.Data.DataRelation("sipProxyServers_add", new System.Data.DataColumn[] {
                         this.tablesipProxyServers.sipProxyServers_IdColumn}, new System.Data.DataColumn[] {
                         this.tableadd.sipProxyServers_IdColumn}, false);
-            this.relationsipProxyServers_add.Nested = true;
             this.Relations.Add(this.relationsipProxyServers_add);
+            this.relationsipProxyServers_add.Nested = true;
             this.relationsecureSipProxyServers_add = new System.Data.DataRelation("secureSipProxyServers_add", new System.Data.DataColumn[] {
                         this.tablesecureSipProxyServers.secureSipProxyServers_IdColumn}, new System.Data.DataColumn[] {
                         this.tableadd.secureSipProxyServers_IdColumn}, false);
-            this.relationsecureSipProxyServers_add.Nested = true;
             this.Relations.Add(this.relationsecureSipProxyServers_add);
+            this.relationsecureSipProxyServers_add.Nested = true;
             this.relationsupportedContentTypes_add = new System.Data.DataRelation("supportedContentTypes_add", new System.Data.DataColumn[] {
                         this.tablesupportedContentTypes.supportedContentTypes_IdColumn}, new System.Data.DataColumn[] {
                         this.tableadd.supportedContentTypes_IdColumn}, false);
-            this.relationsupportedContentTypes_add.Nested = true;
             this.Relations.Add(this.relationsupportedContentTypes_add);
+            this.relationsupportedContentTypes_add.Nested = true;
             this.relationtimers_add = new System.Data.DataRelation("timers_add", new System.Data.DataColumn[] {
                         this.tabletimers.timers_IdColumn}, new System.Data.DataColumn[] {
                         this.tableadd.timers_IdColumn}, false);
-            this.relationtimers_add.Nested = true;
             this.Relations.Add(this.relationtimers_add);
+            this.relationtimers_add.Nested = true;
             // The proxy server tables nest under sip, and their add rows nest under them. This
             // gives three levels in the XML: sip, then the proxy list, then add.
             this.relationsip_sipProxyServers = new System.Data.DataRelation("sip_sipProxyServers", new System.Data.DataColumn[] {
