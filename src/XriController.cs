@@ -3,13 +3,14 @@ using TalleNia.Units;
 using TalleNia.Util;
 using TalleNia.Xrc.Site;
 using TalleNia.Xrc.TrustedConnection.Messages;
+using TalleNia.XriSip;
 using XriConfigurationLib;
 
 namespace TalleNia
 {
     /// <summary>
-    /// The service's one controller. Start opens the debug console and connects each configured XRC
-    /// site; the registrations the sites send are kept here, one record a unit, keyed by the record's
+    /// The service's one controller. Start opens the debug console, connects each configured XRC site and
+    /// starts the SIP server; the registrations the sites send are kept here, one record a unit, keyed by the record's
     /// MakeKey.
     /// </summary>
     public class XriController
@@ -29,6 +30,16 @@ namespace TalleNia
             return instance;
         }
 
+        /// <summary>
+        /// How many calls one SIP gateway takes at a time (from the settings).
+        /// </summary>
+        public int TotalCallsAllowed
+        {
+            get { return XriConfiguration.GetInstance().TotalCallsAllowed; }
+        }
+
+        public XriLicenseManager LicenseManager { get; } = new XriLicenseManager();
+
         public void Start()
         {
             var console = new DebugOutputTcp();
@@ -43,6 +54,8 @@ namespace TalleNia
                 this.sites.Add(site);
                 site.Start();
             }
+
+            XriSipServer.GetInstance().Start();
         }
 
         /// <summary>

@@ -68,9 +68,9 @@ namespace Xri.Tests
             this.listener.Stop();
         }
 
-        public static void WaitFor(Func<bool> condition)
+        public static void WaitFor(Func<bool> condition, int seconds = 10)
         {
-            var until = DateTime.Now.AddSeconds(10);
+            var until = DateTime.Now.AddSeconds(seconds);
             while (!condition())
             {
                 if (DateTime.Now > until)

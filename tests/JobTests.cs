@@ -14,32 +14,8 @@ using XriConfigurationLib;
 
 namespace Xri.Tests
 {
-    /// <summary>
-    /// The service started as Program starts it: settings loaded, then the controller, with one site
-    /// (a FakeSite) configured.
-    /// </summary>
-    public sealed class ServiceFixture : IDisposable
-    {
-        public readonly FakeSite Site = new FakeSite();
-
-        public ServiceFixture()
-        {
-            var path = Path.GetTempFileName();
-            File.WriteAllText(path, "<XriConfiguration><DefaultMessageTimeoutMs>2000</DefaultMessageTimeoutMs><XrcSites><XrcSiteConfiguration>"
-                + "<SiteId>3</SiteId><NetworkId>1</NetworkId><Host>127.0.0.1</Host><Port>" + this.Site.Port + "</Port>"
-                + "</XrcSiteConfiguration></XrcSites></XriConfiguration>");
-            XriConfiguration.Load(path);
-            XriController.GetInstance().Start();
-            this.Site.Accept();
-        }
-
-        public void Dispose()
-        {
-            this.Site.Dispose();
-        }
-    }
-
-    public class JobTests : IClassFixture<ServiceFixture>
+    [Collection("service")]
+    public class JobTests
     {
         private readonly ServiceFixture service;
 

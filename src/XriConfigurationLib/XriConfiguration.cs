@@ -35,6 +35,57 @@ namespace XriConfigurationLib
         public int DefaultMessageTimeoutMs { get; set; } = 5000;
 
         public List<XrcSiteConfiguration> XrcSites { get; set; } = new List<XrcSiteConfiguration>();
+
+        /// <summary>
+        /// The service's own address, which it gives its SIP peers for the audio.
+        /// </summary>
+        public LanConfiguration Lan1 { get; set; } = new LanConfiguration();
+
+        /// <summary>
+        /// The TCP ports the SIP server listens on; the first is used.
+        /// </summary>
+        public List<SipListenPort> SipListenPorts { get; set; } = new List<SipListenPort>();
+
+        /// <summary>
+        /// With digest on, a request without the right credentials is challenged (401) and not processed;
+        /// requests the service sends carry the credentials.
+        /// </summary>
+        public bool SipDigestEnabled { get; set; }
+
+        public string SipDigestUsername { get; set; }
+
+        public string SipDigestPassword { get; set; }
+
+        public string SipDigestRealm { get; set; }
+
+        /// <summary>
+        /// The SIP lines and gateways calls come from and go to.
+        /// </summary>
+        public List<SipResourceConfiguration> SipResources { get; set; } = new List<SipResourceConfiguration>();
+
+        /// <summary>
+        /// How many calls one gateway takes at a time.
+        /// </summary>
+        public int TotalCallsAllowed { get; set; }
+    }
+
+    public class LanConfiguration
+    {
+        public string IpAddress { get; set; }
+    }
+
+    public class SipListenPort
+    {
+        public int Port { get; set; }
+    }
+
+    public class SipResourceConfiguration
+    {
+        public XriSipResourceType Type { get; set; }
+
+        public string Host { get; set; }
+
+        public int Port { get; set; }
     }
 
     /// <summary>

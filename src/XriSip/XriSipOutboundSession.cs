@@ -74,9 +74,9 @@ namespace TalleNia.XriSip
 
             State = SipSessionState.Shutdown;
         }
-        Konnetic.Signalling.Sip.SipResponse okResponse = null;
+        global::Konnetic.Signalling.Sip.SipResponse okResponse = null;
 
-        private void HandleResponse(Konnetic.Signalling.Sip.SipResponse response)
+        private void HandleResponse(global::Konnetic.Signalling.Sip.SipResponse response)
         {
             switch (response.StatusCode)
             {
@@ -102,7 +102,7 @@ namespace TalleNia.XriSip
 
         }
 
-        private void HandleOk(Konnetic.Signalling.Sip.SipResponse ok)
+        private void HandleOk(global::Konnetic.Signalling.Sip.SipResponse ok)
         {
             if (this.okResponse != null)
                 return;

@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using TalleNia;
+using Xunit;
+using XriConfigurationLib;
+
+namespace Xri.Tests
+{
+    /// <summary>
+    /// The service started once as Program starts it: settings loaded, then the controller. Its peers are
+    /// played by the test: one XRC site, one SIP line, one SIP gateway, and a second gateway where
+    /// nothing listens. Digest is on at the start, so the SIP server holds the credentials, and then
+    /// switched off; a test that wants it switches it on.
+    /// </summary>
+    public sealed class ServiceFixture : IDisposable
+    {
+        public readonly FakeSite Site = new FakeSite();
+        public readonly SipPeer Line = new SipPeer();
+        public readonly SipPeer Gateway = new SipPeer { AnswerOptions = true };
+        public readonly int DeadPort;
+
+        public ServiceFixture()
+        {
+            var dead = new TcpListener(IPAddress.Loopback, 0);
+            dead.Start();
+            this.DeadPort = ((IPEndPoint)dead.LocalEndpoint).Port;
+            dead.Stop();
+
+            var path = Path.GetTempFileName();
+            File.WriteAllText(path, "<XriConfiguration><DefaultMessageTimeoutMs>2000</DefaultMessageTimeoutMs><XrcSites><XrcSiteConfiguration>"
+                + "<SiteId>3</SiteId><NetworkId>1</NetworkId><Host>127.0.0.1</Host><Port>" + this.Site.Port + "</Port></XrcSiteConfiguration></XrcSites>"
+                + "<Lan1><IpAddress>127.0.0.1</IpAddress></Lan1><SipListenPorts><SipListenPort><Port>" + SipPeer.ServicePort + "</Port></SipListenPort></SipListenPorts>"
+                + "<SipDigestEnabled>true</SipDigestEnabled><SipDigestUsername>xri</SipDigestUsername><SipDigestPassword>secret</SipDigestPassword><SipDigestRealm>test</SipDigestRealm>"
+                + "<SipResources>" + Resource("Line", this.Line.Port) + Resource("Gateway", this.Gateway.Port) + Resource("Gateway", this.DeadPort) + "</SipResources>"
+                + "<TotalCallsAllowed>1</TotalCallsAllowed></XriConfiguration>");
+            XriConfiguration.Load(path);
+            XriController.GetInstance().Start();
+            XriConfiguration.GetInstance().SipDigestEnabled = false;
+            this.Site.Accept();
+        }
+
+        private static string Resource(string type, int port)
+        {
+            return "<SipResourceConfiguration><Type>" + type + "</Type><Host>127.0.0.1</Host><Port>" + port + "</Port></SipResourceConfiguration>";
+        }
+
+        public void Dispose()
+        {
+            this.Site.Dispose();
+            this.Line.Dispose();
+            this.Gateway.Dispose();
+        }
+    }
+
+    [CollectionDefinition("service")]
+    public class ServiceCollection : ICollectionFixture<ServiceFixture>
+    {
+    }
+}
