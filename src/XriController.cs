@@ -1,19 +1,25 @@
 using System.Collections.Generic;
+using System.Linq;
 using TalleNia.Units;
 using TalleNia.Util;
 using TalleNia.Xrc.Site;
 using TalleNia.Xrc.TrustedConnection.Messages;
+using TalleNia.XriCall;
+using TalleNia.XriPipes;
+using TalleNia.XriPipes.Messages;
+using TalleNia.XriPipes.XriStreamingServer;
 using TalleNia.XriSip;
 using XriConfigurationLib;
 
 namespace TalleNia
 {
     /// <summary>
-    /// The service's one controller. Start opens the debug console, connects each configured XRC site and
-    /// starts the SIP server; the registrations the sites send are kept here, one record a unit, keyed by the record's
-    /// MakeKey.
+    /// The service's one controller. Start opens the debug console, connects each configured XRC site,
+    /// starts the SIP server and opens the streaming server's pipe; the registrations the sites send are
+    /// kept here, one record a unit, keyed by the record's MakeKey. A message from the streaming server
+    /// goes to the call whose server id it carries; a Ping is answered with a Pong.
     /// </summary>
-    public class XriController
+    public class XriController : IStreamingServerListener
     {
         private static readonly XriController instance = new XriController();
 
@@ -24,6 +30,9 @@ namespace TalleNia
         /// Every record is read and changed under the lock of this dictionary.
         /// </summary>
         private readonly Dictionary<string, XriUnitRegRecord> registrations = new Dictionary<string, XriUnitRegRecord>();
+
+        private readonly List<IStreamingServerUser> streamingServerUsers = new List<IStreamingServerUser>();
+        private XriNamedPipeServer pipeServer;
 
         public static XriController GetInstance()
         {
@@ -56,6 +65,49 @@ namespace TalleNia
             }
 
             XriSipServer.GetInstance().Start();
+
+            this.pipeServer = new XriNamedPipeServer(XriConfiguration.GetInstance().StreamingServerPipeName);
+            this.pipeServer.AddListener(this);
+            this.pipeServer.Start();
+        }
+
+        public XriNpsTransaction GetStreamingServerTransaction()
+        {
+            return new XriNpsTransaction(this.pipeServer);
+        }
+
+        public void StreamingServerSend(XriStreamingServerMessage msg)
+        {
+            this.pipeServer.Send(msg);
+        }
+
+        /// <summary>
+        /// From now on, user gets the streaming server's messages for its StreamingServerId.
+        /// </summary>
+        public void AddStreamingServerUser(IStreamingServerUser user)
+        {
+            lock (this.streamingServerUsers)
+                this.streamingServerUsers.Add(user);
+        }
+
+        public void RemoveStreamingServerUser(IStreamingServerUser user)
+        {
+            lock (this.streamingServerUsers)
+                this.streamingServerUsers.Remove(user);
+        }
+
+        public void OnData(XriStreamingServerMessage message)
+        {
+            if (message is XssPing)
+                this.pipeServer.Send(new XssPong { MessageId = message.MessageId });
+            var serverId = message is XssEventBase ? ((XssEventBase)message).ServerId
+                : message is XssTeardown ? ((XssTeardown)message).StreamingServerId : null;
+            if (serverId == null)
+                return;
+            List<IStreamingServerUser> users;
+            lock (this.streamingServerUsers)
+                users = this.streamingServerUsers.Where(user => user.StreamingServerId != null && user.StreamingServerId.SequenceEqual(serverId)).ToList();
+            users.ForEach(user => user.OnStreamingServerMessage(message));
         }
 
         /// <summary>

@@ -10,8 +10,8 @@ namespace Xri.Tests
 {
     /// <summary>
     /// The service started once as Program starts it: settings loaded, then the controller. Its peers are
-    /// played by the test: one XRC site, one SIP line, one SIP gateway, and a second gateway where
-    /// nothing listens. Digest is on at the start, so the SIP server holds the credentials, and then
+    /// played by the test: one XRC site, one SIP line, one SIP gateway, a second gateway where nothing
+    /// listens, and the streaming server. Digest is on at the start, so the SIP server holds the credentials, and then
     /// switched off; a test that wants it switches it on.
     /// </summary>
     public sealed class ServiceFixture : IDisposable
@@ -20,6 +20,8 @@ namespace Xri.Tests
         public readonly SipPeer Line = new SipPeer();
         public readonly SipPeer Gateway = new SipPeer { AnswerOptions = true };
         public readonly int DeadPort;
+        public readonly string PipeName = "xri-test-" + Guid.NewGuid().ToString("N");
+        public readonly FakeStreamingServer StreamingServer;
 
         public ServiceFixture()
         {
@@ -34,11 +36,12 @@ namespace Xri.Tests
                 + "<Lan1><IpAddress>127.0.0.1</IpAddress></Lan1><SipListenPorts><SipListenPort><Port>" + SipPeer.ServicePort + "</Port></SipListenPort></SipListenPorts>"
                 + "<SipDigestEnabled>true</SipDigestEnabled><SipDigestUsername>xri</SipDigestUsername><SipDigestPassword>secret</SipDigestPassword><SipDigestRealm>test</SipDigestRealm>"
                 + "<SipResources>" + Resource("Line", this.Line.Port) + Resource("Gateway", this.Gateway.Port) + Resource("Gateway", this.DeadPort) + "</SipResources>"
-                + "<TotalCallsAllowed>1</TotalCallsAllowed></XriConfiguration>");
+                + "<TotalCallsAllowed>1</TotalCallsAllowed><StreamingServerPipeName>" + this.PipeName + "</StreamingServerPipeName></XriConfiguration>");
             XriConfiguration.Load(path);
             XriController.GetInstance().Start();
             XriConfiguration.GetInstance().SipDigestEnabled = false;
             this.Site.Accept();
+            this.StreamingServer = new FakeStreamingServer(this.PipeName);
         }
 
         private static string Resource(string type, int port)

@@ -11,10 +11,10 @@ using TalleNia.Util;
 using TalleNia.Xrc.Site;
 using TalleNia.Xrc.TrustedConnection;
 using TalleNia.Xrc.TrustedConnection.Messages;
-using TalleNia.Xrc.TrustedConnection.XrcTrustedNetServer;
+using static TalleNia.Xrc.TrustedConnection.XrcTrustedNetServer;
 using TalleNia.XriPipes;
 using TalleNia.XriPipes.Messages;
-using TalleNia.XriPipes.XriNamedPipeServer;
+using static TalleNia.XriPipes.XriNamedPipeServer;
 using TalleNia.XriSip;
 using XriConfigurationLib;
 using XriConfigurationLib.Logging;
@@ -977,7 +977,7 @@ namespace TalleNia.XriCall
                                     IctState.Value = InterconnectState.NoPermission;
                                 }
                             }
-                            else if (rsp.Result == TcCallRequestResultCode.General)
+                            else if (rsp.Result == TcCallRequestResultCode.Error)
                             {
                                 if (XriSession.debug[DebugLvl.XRI_CLP])
                                 {

@@ -67,6 +67,31 @@ namespace XriConfigurationLib
         /// How many calls one gateway takes at a time.
         /// </summary>
         public int TotalCallsAllowed { get; set; }
+
+        /// <summary>
+        /// A call in progress ends after this long, with warnings in its last 10 s.
+        /// </summary>
+        public long MaxCallTimeMs { get; set; }
+
+        /// <summary>
+        /// An inbound call the radio does not answer ends after this long.
+        /// </summary>
+        public long InboundRingTimeoutMs { get; set; }
+
+        /// <summary>
+        /// How often the phone hears another ring while the radio is called.
+        /// </summary>
+        public long InboundRingIntervalMs { get; set; }
+
+        /// <summary>
+        /// The named pipe the streaming server connects to.
+        /// </summary>
+        public string StreamingServerPipeName { get; set; }
+
+        /// <summary>
+        /// The file the event log appends to.
+        /// </summary>
+        public string EventLogPath { get; set; }
     }
 
     public class LanConfiguration

@@ -37,21 +37,7 @@ namespace XrcSiteStandIn
             Console.WriteLine("XRC site stand-in listening on 127.0.0.1:{0}", port);
             new Thread(() => Serve(listener)) { IsBackground = true }.Start();
 
-            string line;
-            while ((line = Console.ReadLine()) != null)
-            {
-                try
-                {
-                    var msg = Command(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
-                    if (msg != null)
-                        Send(msg);
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine("? {0}", e.Message);
-                }
-            }
-            Thread.Sleep(Timeout.Infinite);
+            StandInConsole.Run(Command, Send);
             return 0;
         }
 
