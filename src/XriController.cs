@@ -31,7 +31,13 @@ namespace TalleNia
         /// </summary>
         private readonly Dictionary<string, XriUnitRegRecord> registrations = new Dictionary<string, XriUnitRegRecord>();
 
+        private readonly Dictionary<int, UnitType> unitTypes = new Dictionary<int, UnitType>();
+
+        /// <summary>
+        /// The calls in progress, and anything else that takes streaming server messages.
+        /// </summary>
         private readonly List<IStreamingServerUser> streamingServerUsers = new List<IStreamingServerUser>();
+        private readonly HashSet<int> usedPorts = new HashSet<int>();
         private XriNamedPipeServer pipeServer;
 
         public static XriController GetInstance()
@@ -64,6 +70,7 @@ namespace TalleNia
                 site.Start();
             }
 
+            XriSipServer.GetInstance().OnSipInviteReceived += this.OnSipInviteReceived;
             XriSipServer.GetInstance().Start();
 
             this.pipeServer = new XriNamedPipeServer(XriConfiguration.GetInstance().StreamingServerPipeName);
@@ -132,11 +139,15 @@ namespace TalleNia
             var groupListReg = msg as XrcTcGroupListReg;
             if (suReg != null)
             {
+                lock (this.registrations)
+                    this.unitTypes[suReg.Su.Id] = suReg.Su.Type;
                 this.UpdateRegistration<XriSuRegRecord>(XriSuRegRecord.MakeKey(suReg.Su.Id), suReg.Su.Id, site, suReg.Timestamp, true);
+                this.Calls().ForEach(call => call.HandleRegistration(site, suReg));
             }
             else if (unitDereg != null)
             {
                 this.UpdateRegistration<XriSuRegRecord>(XriSuRegRecord.MakeKey(unitDereg.Unit.Id), unitDereg.Unit.Id, site, unitDereg.Timestamp, false);
+                this.Calls().ForEach(call => call.HandleDeregistration(site, unitDereg));
             }
             else if (groupListReg != null)
             {
@@ -181,7 +192,93 @@ namespace TalleNia
                         record.Deregister(site);
                     }
                 }
+                this.Calls().ForEach(call => call.HandleXrcSiteDisconnect(site));
             }
+        }
+
+        /// <summary>
+        /// A phone calls a unit: a radio or console set registered on a site gets a private call there, a
+        /// group registered on sites a group call to all of them. Any other id, or no free port, is refused.
+        /// </summary>
+        private void OnSipInviteReceived(XriSipInboundSession sipSession)
+        {
+            var sites = new List<XrcSite>();
+            var unitType = UnitType.Group;
+            lock (this.registrations)
+            {
+                var unit = this.GetRegistration(XriSuRegRecord.MakeKey(sipSession.TargetId)) as XriSuRegRecord;
+                var group = this.GetRegistration(XriGroupRegRecord.MakeKey(sipSession.TargetId)) as XriGroupRegRecord;
+                if (unit != null && unit.IsRegistered())
+                {
+                    sites.Add(unit.RegisteredSite);
+                    unitType = this.unitTypes[sipSession.TargetId];
+                }
+                else if (group != null)
+                {
+                    sites.AddRange(group.RegisteredSites);
+                }
+            }
+
+            var settings = XriConfiguration.GetInstance();
+            var pcmPort = sites.Count > 0 ? this.TakePort(settings.PcmUdpPortFirst, settings.PcmUdpPortLast) : 0;
+            var ipscPort = pcmPort > 0 ? this.TakePort(settings.IpscUdpPortFirst, settings.IpscUdpPortLast) : 0;
+            if (ipscPort == 0)
+            {
+                this.debug.LogLine(DebugLvl.XRI_GEN, "Refusing a call to {0}: {1}", sipSession.TargetId, sites.Count == 0 ? "not registered" : "no free port");
+                this.FreePorts(pcmPort);
+                sipSession.DeclineCall();
+                return;
+            }
+            var call = new XriInboundInterconnectSession(sipSession, settings.InterconnectSourceId, unitType, sites, pcmPort, ipscPort);
+            this.Keep(call, pcmPort, ipscPort);
+            call.Start();
+        }
+
+        /// <summary>
+        /// Keeps a call while it runs (for its streaming server messages and the site events); its ports
+        /// are freed when it ends.
+        /// </summary>
+        private void Keep(XriInterconnectSession call, params int[] ports)
+        {
+            this.AddStreamingServerUser(call);
+            call.OnStateChange += (state, sender) =>
+            {
+                if (state == XriSessionState.Shutdown)
+                {
+                    this.RemoveStreamingServerUser(call);
+                    this.FreePorts(ports);
+                    this.debug.LogLine(DebugLvl.XRI_GEN, "Call ended:{0}", call);
+                }
+            };
+            this.debug.LogLine(DebugLvl.XRI_GEN, "Call started:{0}", call);
+        }
+
+        private List<XriInterconnectSession> Calls()
+        {
+            lock (this.streamingServerUsers)
+                return this.streamingServerUsers.OfType<XriInterconnectSession>().ToList();
+        }
+
+        /// <summary>
+        /// The first port of the range that no call holds, taken; 0 when all are held.
+        /// </summary>
+        private int TakePort(int first, int last)
+        {
+            lock (this.usedPorts)
+            {
+                for (var port = first; port <= last; port++)
+                {
+                    if (this.usedPorts.Add(port))
+                        return port;
+                }
+            }
+            return 0;
+        }
+
+        private void FreePorts(params int[] ports)
+        {
+            lock (this.usedPorts)
+                this.usedPorts.ExceptWith(ports);
         }
     }
 }

@@ -49,16 +49,20 @@ namespace Xri.Tests
         }
 
         /// <summary>
-        /// Reads one frame the service sent; returns its opcode and message id.
+        /// Reads the frames the service sends up to the next one with this opcode; returns its message id.
         /// </summary>
-        public Tuple<XrcTcMsgOpCode, byte[]> ReadFrame()
+        public byte[] ReadFrame(XrcTcMsgOpCode opcode)
         {
             var header = new byte[XrcTcMsg.HEADER_LEN];
-            this.stream.ReadExactly(header);
-            var len = XrcTcMsg.GetLen(header);
-            if (len > 0)
-                this.stream.ReadExactly(new byte[len + 2]);
-            return Tuple.Create(XrcTcMsg.GetOpCode(header), header.Skip(2).Take(16).ToArray());
+            do
+            {
+                this.stream.ReadExactly(header);
+                var len = XrcTcMsg.GetLen(header);
+                if (len > 0)
+                    this.stream.ReadExactly(new byte[len + 2]);
+            }
+            while (XrcTcMsg.GetOpCode(header) != opcode);
+            return header.Skip(2).Take(16).ToArray();
         }
 
         public void Dispose()

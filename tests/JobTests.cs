@@ -99,9 +99,8 @@ namespace Xri.Tests
 
                 var trans = site.GetTransaction();
                 trans.Send(new XrcTcNetCallRequest { Radio = { Id = 1001 }, Port = 4000 });
-                var request = far.ReadFrame();
-                Assert.Equal(XrcTcMsgOpCode.NetCallRequest, request.Item1);
-                far.Write(FakeSite.Frame(new XrcTcNetCallResponse { MessageId = request.Item2, Result = TcCallRequestResultCode.Incall }));
+                var request = far.ReadFrame(XrcTcMsgOpCode.NetCallRequest);
+                far.Write(FakeSite.Frame(new XrcTcNetCallResponse { MessageId = request, Result = TcCallRequestResultCode.Incall }));
                 FakeSite.WaitFor(() => trans.Result == XrcTrustedNetServer.XrcTcTransResult.Complete);
                 Assert.Equal(TcCallRequestResultCode.Incall, ((XrcTcNetCallResponse)trans.Received).Result);
 

@@ -43,7 +43,7 @@ namespace Xri.Tests
                 far.Accept();
                 var trans = site.GetTransaction();
                 trans.Send(new XrcTcNetCallRequest(), 500);
-                far.ReadFrame();
+                far.ReadFrame(XrcTcMsgOpCode.NetCallRequest);
                 far.Write(FakeSite.Frame(new XrcTcNetCallResponse { Result = TcCallRequestResultCode.Incall }));
 
                 FakeSite.WaitFor(() => trans.Result != XrcTrustedNetServer.XrcTcTransResult.Waiting);

@@ -58,21 +58,23 @@ namespace Xri.Tests
         }
 
         /// <summary>
-        /// The first message received (now or within 10 s) that starts with start; null when none came.
+        /// The first message received (now or within the timeout) that starts with start and, when callId
+        /// is given, belongs to that call; null when none came.
         /// </summary>
-        public string Expect(string start, int timeoutMs = 10000)
+        public string Expect(string start, string callId = null, int timeoutMs = 10000)
         {
-            return this.ExpectOn(start, timeoutMs).Item1;
+            return this.ExpectOn(start, callId, timeoutMs).Item1;
         }
 
-        public Tuple<string, NetworkStream> ExpectOn(string start, int timeoutMs = 10000)
+        public Tuple<string, NetworkStream> ExpectOn(string start, string callId = null, int timeoutMs = 10000)
         {
             var until = DateTime.Now.AddMilliseconds(timeoutMs);
             while (true)
             {
                 lock (this.held)
                 {
-                    var found = this.held.FirstOrDefault(message => message.Item1.StartsWith(start, StringComparison.Ordinal));
+                    var found = this.held.FirstOrDefault(message => message.Item1.StartsWith(start, StringComparison.Ordinal)
+                        && (callId == null || Header(message.Item1, "Call-ID") == callId));
                     if (found != null)
                     {
                         this.held.Remove(found);

@@ -19,7 +19,7 @@ namespace Xri.Tests
             this.service = service;
         }
 
-        private static string Request(string method, string target, int viaPort, string callId, string extra = "", string body = "", int cseq = 1)
+        internal static string Request(string method, string target, int viaPort, string callId, string extra = "", string body = "", int cseq = 1)
         {
             return method + " sip:" + target + "@127.0.0.1:" + SipPeer.ServicePort + " SIP/2.0\r\nVia: SIP/2.0/TCP 127.0.0.1:" + viaPort
                 + ";branch=z9hG4bK" + callId + cseq + "\r\nFrom: <sip:phone@127.0.0.1:" + viaPort + ">;tag=ph\r\nTo: <sip:" + target + "@127.0.0.1:"
@@ -27,10 +27,10 @@ namespace Xri.Tests
                 + "Content-Length: " + body.Length + "\r\n\r\n" + body;
         }
 
-        private static string Invite(int viaPort, string callId)
+        internal static string Invite(int viaPort, string callId, int target = 1001)
         {
             const string offer = "v=0\r\no=phone 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio 7000 RTP/AVP 8 0\r\n";
-            return Request("INVITE", "1001", viaPort, callId, "Contact: <sip:phone@127.0.0.1:" + viaPort + ">\r\nContent-Type: application/sdp\r\n", offer);
+            return Request("INVITE", target.ToString(), viaPort, callId, "Contact: <sip:phone@127.0.0.1:" + viaPort + ">\r\nContent-Type: application/sdp\r\n", offer);
         }
 
         private static string Md5(string text)
@@ -69,7 +69,7 @@ namespace Xri.Tests
                     phone.SendToService(Request("OPTIONS", "xri", 5999, "digest2", string.Format(authorization, response)));
                     Assert.Contains("digest2", phone.Expect("SIP/2.0 200"));
                     phone.SendToService(Request("OPTIONS", "xri", 5999, "digest3", string.Format(authorization, Md5("wrong"))));
-                    Assert.Null(phone.Expect("SIP/2.0", 1000));
+                    Assert.Null(phone.Expect("SIP/2.0", timeoutMs: 1000));
                 }
             }
             finally
@@ -85,68 +85,6 @@ namespace Xri.Tests
             {
                 phone.SendToService(Invite(5999, "unknown"));
                 Assert.NotNull(phone.Expect("SIP/2.0 603"));
-            }
-        }
-
-        [Fact]
-        public void Invite_FromALineIsOfferedThenCancelled()
-        {
-            XriSipInboundSession offered = null;
-            SipInviteHandler handler = session => offered = session;
-            XriSipServer.GetInstance().OnSipInviteReceived += handler;
-            try
-            {
-                var line = this.service.Line;
-                line.SendToService(Invite(line.Port, "cancelled"));
-                Assert.NotNull(line.Expect("SIP/2.0 100"));
-                FakeSite.WaitFor(() => offered != null);
-                Assert.Equal(1001, offered.TargetId);
-                Assert.Equal(CodecType.G711_PCMA, offered.Codec);
-                Assert.Equal(new IPEndPoint(IPAddress.Loopback, 7000), offered.OutMediaEndPoint);
-
-                line.SendToService(Request("CANCEL", "1001", line.Port, "cancelled"));
-                Assert.Contains("CANCEL", line.Expect("SIP/2.0 200"));
-                Assert.Contains("INVITE", line.Expect("SIP/2.0 487"));
-                Assert.Equal(SipSessionState.Shutdown, offered.State);
-                Assert.False(offered.SipResource.IsIncall());
-            }
-            finally
-            {
-                XriSipServer.GetInstance().OnSipInviteReceived -= handler;
-            }
-        }
-
-        [Fact]
-        public void Invite_AnsweredCallEndsOnBye()
-        {
-            XriSipInboundSession answered = null;
-            SipInviteHandler handler = session =>
-            {
-                session.InMediaPort = 4000;
-                session.Answer();
-                answered = session;
-            };
-            XriSipServer.GetInstance().OnSipInviteReceived += handler;
-            try
-            {
-                var line = this.service.Line;
-                line.SendToService(Invite(line.Port, "answered"));
-                var ok = line.Expect("SIP/2.0 200");
-                Assert.Contains("c=IN IP4 127.0.0.1\r\n", ok);
-                Assert.Contains("m=audio 4000 RTP/AVP 8\r\n", ok);
-                Assert.Equal(SipSessionState.Incall, answered.State);
-                Assert.True(answered.SipResource.IsIncall());
-
-                var toTag = SipPeer.Header(ok, "To").Split(";tag=")[1];
-                line.SendToService(Request("ACK", "1001", line.Port, "answered").Replace("To: <sip:1001@127.0.0.1:5060>", "To: <sip:1001@127.0.0.1:5060>;tag=" + toTag));
-                line.SendToService(Request("BYE", "1001", line.Port, "answered", cseq: 2));
-                Assert.Contains("BYE", line.Expect("SIP/2.0 200"));
-                Assert.Equal(SipSessionState.Shutdown, answered.State);
-                Assert.False(answered.SipResource.IsIncall());
-            }
-            finally
-            {
-                XriSipServer.GetInstance().OnSipInviteReceived -= handler;
             }
         }
 

@@ -36,6 +36,19 @@ namespace Xri.Tests
         [Fact]
         public void Transaction_EndsOnItsReplyOnItsValidationOrOnTimeout()
         {
+            this.streamingServer.AutoAnswer = false;
+            try
+            {
+                this.Transactions();
+            }
+            finally
+            {
+                this.streamingServer.AutoAnswer = true;
+            }
+        }
+
+        private void Transactions()
+        {
             var controller = XriController.GetInstance();
             var byId = controller.GetStreamingServerTransaction();
             TransactionState? ended = null;

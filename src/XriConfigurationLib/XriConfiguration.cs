@@ -84,6 +84,27 @@ namespace XriConfigurationLib
         public long InboundRingIntervalMs { get; set; }
 
         /// <summary>
+        /// The source id the calls the service makes carry on the radio network.
+        /// </summary>
+        public int InterconnectSourceId { get; set; }
+
+        /// <summary>
+        /// Each call takes a UDP port from each range: PCM for the phone's audio, IPSC for the radio's.
+        /// </summary>
+        public int PcmUdpPortFirst { get; set; }
+
+        public int PcmUdpPortLast { get; set; }
+
+        public int IpscUdpPortFirst { get; set; }
+
+        public int IpscUdpPortLast { get; set; }
+
+        /// <summary>
+        /// DTMF digits from the phone that end a call.
+        /// </summary>
+        public string DtmfShutdownSequence { get; set; }
+
+        /// <summary>
         /// The named pipe the streaming server connects to.
         /// </summary>
         public string StreamingServerPipeName { get; set; }

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Net;
 using Konnetic.Net.Transport;
@@ -30,6 +29,14 @@ namespace TalleNia.XriSip
             this.OutMediaEndPoint = new IPEndPoint(offer.Connection.Address.Address, audio.Port);
             var codec = audio.Formats.FirstOrDefault(format => format == "0" || format == "8");
             this.Codec = codec == "0" ? CodecType.G711_PCMU : codec == "8" ? CodecType.G711_PCMA : CodecType.UNKNOWN;
+
+            // A call that ends before it was answered refuses the INVITE; after any other final response
+            // the stack sends nothing more.
+            this.OnSessionStateChange += (state, sender) =>
+            {
+                if (state == SipSessionState.Shutdown)
+                    this.RejectRequest();
+            };
         }
 
         public int TargetId { get; private set; }

@@ -1,0 +1,114 @@
+using System.Collections.Generic;
+using System.Text;
+using TalleNia.Util;
+using TalleNia.Xrc.Site;
+using TalleNia.XriPipes.Messages;
+using TalleNia.XriSip;
+using XriConfigurationLib;
+
+namespace TalleNia.XriCall
+{
+    /// <summary>
+    /// A call a phone makes: to a radio or console set (a private call, to the site it is registered on)
+    /// or to a talkgroup (a group call, to every site that holds it). Once the streaming server is set up
+    /// the sites are asked for the call; at the first site in call a private call rings the phone until
+    /// the radio's first audio answers it, while a group call answers at once. The phone's DTMF shutdown
+    /// sequence ends the call; everything else that ends it is the base class's.
+    /// </summary>
+    public class XriInboundInterconnectSession : XriInterconnectSession
+    {
+        private readonly StringBuilder dtmfDigits = new StringBuilder();
+        private readonly bool isGroupCall;
+
+        public XriInboundInterconnectSession(XriSipInboundSession xriSipInboundSession, int sourceId, UnitType unitType, List<XrcSite> siteList, int pcmInUdpPort, int ipscInUdpPort)
+            : base(xriSipInboundSession, sourceId, unitType, siteList, pcmInUdpPort, ipscInUdpPort)
+        {
+            this.xrcSite = siteList[0];
+            this.isGroupCall = unitType == UnitType.Group;
+            xriSipInboundSession.InMediaPort = pcmInUdpPort;
+        }
+
+        public void Start()
+        {
+            this.State = XriSessionState.Incall;
+            this.XriSipSession.OnSessionStateChange += this.OnXriSipSessionStateChange;
+            this.SendStreamingServerRequest();
+        }
+
+        protected override XssSetupRequest GetStreamingServerSetupRequest()
+        {
+            if (this.isGroupCall)
+            {
+                return new XssSetupGroupInterconnect
+                {
+                    EncodeSrcId = (uint)this.AssignedSourceId,
+                    EncodeTgtId = (uint)this.UnitId,
+                    PcmReceivePort = (ushort)this.AssignedPcmInUdpPort,
+                    IpscReceivePort = (ushort)this.AssignedIpscInUdpPort,
+                    MaxCallTimeMs = (uint)XriConfiguration.GetInstance().MaxCallTimeMs,
+                    KeyMode = XriStreamingServerMessage.XSS_KEY_MODE_VOX,
+                    TargetType = this.GetTargetType()
+                };
+            }
+            return new XssSetupPcmToIpsc
+            {
+                CallType = XriStreamingServerMessage.IPSC_PVT_VOICE_CALL,
+                EncodeSrcId = (uint)this.AssignedSourceId,
+                EncodeTgtId = (uint)this.UnitId,
+                PcmReceivePort = (ushort)this.AssignedPcmInUdpPort,
+                IpscReceivePort = (ushort)this.AssignedIpscInUdpPort
+            };
+        }
+
+        protected override void OnStreamingServerSetupSuccessful()
+        {
+            this.SendXrcRequest();
+        }
+
+        protected override void OnFirstXrcSiteReplyReceived()
+        {
+            if (this.isGroupCall)
+            {
+                this.AnswerPhone();
+            }
+            else
+            {
+                this.IctState.Value = InterconnectState.WaitingForUserAnswer;
+                this.RingPhone();
+            }
+        }
+
+        protected override void OnSipSessionSetupSuccessful()
+        {
+            this.IctState.Value = InterconnectState.Incall;
+        }
+
+        protected override void ProcessStreamingServerMessage(XriStreamingServerMessage msg)
+        {
+            if (msg is XssEventFirstRadioAudio && this.IctState.Value == InterconnectState.WaitingForUserAnswer)
+            {
+                this.AnswerPhone();
+            }
+            var dtmf = msg as XssEventPhoneDtmf;
+            if (dtmf != null && dtmf.PressEvent == DtmfPressEventType.Start)
+            {
+                var sequence = XriConfiguration.GetInstance().DtmfShutdownSequence;
+                this.dtmfDigits.Append(dtmf.Digit);
+                if (!string.IsNullOrEmpty(sequence) && this.dtmfDigits.ToString().EndsWith(sequence))
+                    this.IctState.Value = InterconnectState.DtmfShutdownSequenceDetected;
+            }
+        }
+
+        protected override bool IsCallTimeLimited()
+        {
+            return true;
+        }
+
+        private void AnswerPhone()
+        {
+            if (debug[DebugLvl.XRI_CLP])
+                debug.LogClpLine(this.XriSipSession.CallId, this.CallId, XriCallType.Individual, "Answering the phone.");
+            ((XriSipInboundSession)this.XriSipSession).Answer();
+        }
+    }
+}
