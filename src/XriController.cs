@@ -137,6 +137,7 @@ namespace TalleNia
             var suReg = msg as XrcTcSuReg;
             var unitDereg = msg as XrcTcUnitDereg;
             var groupListReg = msg as XrcTcGroupListReg;
+            var dialString = msg as XrcTcDialString;
             if (suReg != null)
             {
                 lock (this.registrations)
@@ -156,6 +157,10 @@ namespace TalleNia
                     this.UpdateRegistration<XriGroupRegRecord>(XriGroupRegRecord.MakeKey(group.Id), group.Id, site, groupListReg.Timestamp,
                         groupListReg.RegOperation == RegOperation.REGISTER);
                 }
+            }
+            else if (dialString != null)
+            {
+                this.OnDialString(site, dialString);
             }
         }
 
@@ -219,19 +224,44 @@ namespace TalleNia
                 }
             }
 
-            var settings = XriConfiguration.GetInstance();
-            var pcmPort = sites.Count > 0 ? this.TakePort(settings.PcmUdpPortFirst, settings.PcmUdpPortLast) : 0;
-            var ipscPort = pcmPort > 0 ? this.TakePort(settings.IpscUdpPortFirst, settings.IpscUdpPortLast) : 0;
-            if (ipscPort == 0)
+            int pcmPort, ipscPort;
+            if (sites.Count == 0 || !this.TakeCallPorts(out pcmPort, out ipscPort))
             {
                 this.debug.LogLine(DebugLvl.XRI_GEN, "Refusing a call to {0}: {1}", sipSession.TargetId, sites.Count == 0 ? "not registered" : "no free port");
-                this.FreePorts(pcmPort);
                 sipSession.DeclineCall();
                 return;
             }
-            var call = new XriInboundInterconnectSession(sipSession, settings.InterconnectSourceId, unitType, sites, pcmPort, ipscPort);
+            var call = new XriInboundInterconnectSession(sipSession, XriConfiguration.GetInstance().InterconnectSourceId, unitType, sites, pcmPort, ipscPort);
             this.Keep(call, pcmPort, ipscPort);
             call.Start();
+        }
+
+        /// <summary>
+        /// A radio dialed a number: an outbound call on an available SIP gateway. While the radio is in
+        /// such a call, what it dials is kept in the call's OverDialed.
+        /// </summary>
+        private void OnDialString(XrcSite site, XrcTcDialString dialString)
+        {
+            var inCall = this.Calls().OfType<XriOutboundInterconnectSession>().FirstOrDefault(call => call.UnitId == dialString.Radio.Id);
+            if (inCall != null)
+            {
+                inCall.OverDialed.Add(dialString.Digits);
+                return;
+            }
+            var sipSession = XriSipServer.GetInstance().GetOutboundSession();
+            int pcmPort = 0, ipscPort = 0;
+            if (sipSession == null || !this.TakeCallPorts(out pcmPort, out ipscPort))
+            {
+                this.debug.LogLine(DebugLvl.XRI_GEN, "No call for radio {0} dialing {1}: {2}", dialString.Radio, dialString.Digits, sipSession == null ? "no available gateway" : "no free port");
+                if (sipSession != null)
+                    sipSession.State = SipSessionState.Shutdown;
+                return;
+            }
+            sipSession.SetSipUri(dialString.Radio.Id.ToString(), dialString.Digits);
+            var outbound = new XriOutboundInterconnectSession(sipSession, XriConfiguration.GetInstance().InterconnectSourceId, dialString.Radio, site, pcmPort, ipscPort);
+            outbound.Dialed = dialString.Digits;
+            this.Keep(outbound, pcmPort, ipscPort);
+            outbound.Start();
         }
 
         /// <summary>
@@ -257,6 +287,19 @@ namespace TalleNia
         {
             lock (this.streamingServerUsers)
                 return this.streamingServerUsers.OfType<XriInterconnectSession>().ToList();
+        }
+
+        /// <summary>
+        /// Takes a PCM and an IPSC port for a call; false (and none taken) when a range is full.
+        /// </summary>
+        private bool TakeCallPorts(out int pcmPort, out int ipscPort)
+        {
+            var settings = XriConfiguration.GetInstance();
+            pcmPort = this.TakePort(settings.PcmUdpPortFirst, settings.PcmUdpPortLast);
+            ipscPort = pcmPort > 0 ? this.TakePort(settings.IpscUdpPortFirst, settings.IpscUdpPortLast) : 0;
+            if (ipscPort == 0)
+                this.FreePorts(pcmPort);
+            return ipscPort > 0;
         }
 
         /// <summary>

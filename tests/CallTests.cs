@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Sockets;
 using TalleNia.Xrc.TrustedConnection.Messages;
 using TalleNia.XriPipes.Messages;
 using TalleNia.XriSip;
@@ -166,6 +167,66 @@ namespace Xri.Tests
             this.streamingServer.Write(FakeStreamingServer.Frame(new XssEventPhoneDtmf { ServerId = serverId, Digit = '#', PressEvent = TalleNia.XriCall.DtmfPressEventType.Start }));
             Assert.NotNull(this.line.Expect("BYE ", "dtmf"));
             this.AssertEnded(serverId);
+        }
+
+        /// <summary>
+        /// Radio 1001 on the site dials digits with the test's gateway online; returns the INVITE the
+        /// gateway gets, with its connection, and the call's streaming server id.
+        /// </summary>
+        private Tuple<string, NetworkStream> Dial(string digits, out byte[] serverId)
+        {
+            XriSipServer.GetInstance().FindSipGateway("127.0.0.1", this.service.Gateway.Port).IsOnline = true;
+            this.service.Site.Write(FakeSite.Frame(new XrcTcDialString { Radio = { Id = 1001 }, Digits = digits }));
+            var invite = this.service.Gateway.ExpectOn("INVITE sip:" + digits + "@");
+            serverId = this.streamingServer.LastServerId;
+            return invite;
+        }
+
+        [Fact]
+        public void OutboundCall_FromDialStringToBye()
+        {
+            byte[] serverId;
+            var invite = this.Dial("5551234", out serverId);
+            Assert.Contains("m=audio 400", invite.Item1);
+            Assert.Contains("RTP/AVP 0 8 101\r\n", invite.Item1);
+            SipPeer.Write(invite.Item2, SipPeer.Response(invite.Item1, "180 Ringing"));
+            const string answer = "v=0\r\no=gw 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio 6000 RTP/AVP 0\r\n";
+            SipPeer.Write(invite.Item2, SipPeer.Response(invite.Item1, "200 OK", "Contact: <sip:gw@127.0.0.1:" + this.service.Gateway.Port + ">\r\nContent-Type: application/sdp\r\n", answer));
+            Assert.NotNull(this.service.Gateway.Expect("ACK sip:gw@"));
+            var request = this.service.Site.ReadFrame(XrcTcMsgOpCode.NetCallRequest);
+            this.service.Site.Write(FakeSite.Frame(new XrcTcNetCallResponse { MessageId = request, Result = TcCallRequestResultCode.Incall, Port = 6000, Target = { Id = 1001 } }));
+            Assert.NotNull(this.streamingServer.Read(XriStreamingServerMessage.XSS_ADD_TARGET, serverId));
+
+            var callId = SipPeer.Header(invite.Item1, "Call-ID");
+            this.service.Gateway.SendToService(SipTests.Request("BYE", "1001", this.service.Gateway.Port, callId));
+            Assert.NotNull(this.service.Gateway.Expect("SIP/2.0 200", callId));
+            Assert.NotNull(this.streamingServer.Read(XriStreamingServerMessage.XSS_TEARDOWN, serverId));
+        }
+
+        [Fact]
+        public void OutboundCall_DeclinedByTheGatewayEnds()
+        {
+            byte[] serverId;
+            var invite = this.Dial("5550603", out serverId);
+            SipPeer.Write(invite.Item2, SipPeer.Response(invite.Item1, "603 Decline"));
+            Assert.NotNull(this.streamingServer.Read(XriStreamingServerMessage.XSS_TEARDOWN, serverId));
+        }
+
+        [Fact]
+        public void OutboundCall_NoAvailableGatewayMakesNoCall()
+        {
+            var gateway = XriSipServer.GetInstance().FindSipGateway("127.0.0.1", this.service.Gateway.Port);
+            this.service.Gateway.AnswerOptions = false;
+            try
+            {
+                gateway.IsOnline = false;
+                this.service.Site.Write(FakeSite.Frame(new XrcTcDialString { Radio = { Id = 1001 }, Digits = "5559999" }));
+                Assert.Null(this.service.Gateway.Expect("INVITE sip:5559999@", timeoutMs: 1000));
+            }
+            finally
+            {
+                this.service.Gateway.AnswerOptions = true;
+            }
         }
 
         [Fact]

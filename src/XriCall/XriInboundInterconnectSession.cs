@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Text;
 using TalleNia.Util;
 using TalleNia.Xrc.Site;
 using TalleNia.XriPipes.Messages;
@@ -12,51 +11,31 @@ namespace TalleNia.XriCall
     /// A call a phone makes: to a radio or console set (a private call, to the site it is registered on)
     /// or to a talkgroup (a group call, to every site that holds it). Once the streaming server is set up
     /// the sites are asked for the call; at the first site in call a private call rings the phone until
-    /// the radio's first audio answers it, while a group call answers at once. The phone's DTMF shutdown
-    /// sequence ends the call; everything else that ends it is the base class's.
+    /// the radio's first audio answers it, while a group call answers at once.
     /// </summary>
-    public class XriInboundInterconnectSession : XriInterconnectSession
+    public class XriInboundInterconnectSession : XriPhoneInterconnectSession
     {
-        private readonly StringBuilder dtmfDigits = new StringBuilder();
         private readonly bool isGroupCall;
 
         public XriInboundInterconnectSession(XriSipInboundSession xriSipInboundSession, int sourceId, UnitType unitType, List<XrcSite> siteList, int pcmInUdpPort, int ipscInUdpPort)
             : base(xriSipInboundSession, sourceId, unitType, siteList, pcmInUdpPort, ipscInUdpPort)
         {
-            this.xrcSite = siteList[0];
             this.isGroupCall = unitType == UnitType.Group;
-            xriSipInboundSession.InMediaPort = pcmInUdpPort;
-        }
-
-        public void Start()
-        {
-            this.State = XriSessionState.Incall;
-            this.XriSipSession.OnSessionStateChange += this.OnXriSipSessionStateChange;
-            this.SendStreamingServerRequest();
         }
 
         protected override XssSetupRequest GetStreamingServerSetupRequest()
         {
-            if (this.isGroupCall)
+            if (!this.isGroupCall)
+                return base.GetStreamingServerSetupRequest();
+            return new XssSetupGroupInterconnect
             {
-                return new XssSetupGroupInterconnect
-                {
-                    EncodeSrcId = (uint)this.AssignedSourceId,
-                    EncodeTgtId = (uint)this.UnitId,
-                    PcmReceivePort = (ushort)this.AssignedPcmInUdpPort,
-                    IpscReceivePort = (ushort)this.AssignedIpscInUdpPort,
-                    MaxCallTimeMs = (uint)XriConfiguration.GetInstance().MaxCallTimeMs,
-                    KeyMode = XriStreamingServerMessage.XSS_KEY_MODE_VOX,
-                    TargetType = this.GetTargetType()
-                };
-            }
-            return new XssSetupPcmToIpsc
-            {
-                CallType = XriStreamingServerMessage.IPSC_PVT_VOICE_CALL,
                 EncodeSrcId = (uint)this.AssignedSourceId,
                 EncodeTgtId = (uint)this.UnitId,
                 PcmReceivePort = (ushort)this.AssignedPcmInUdpPort,
-                IpscReceivePort = (ushort)this.AssignedIpscInUdpPort
+                IpscReceivePort = (ushort)this.AssignedIpscInUdpPort,
+                MaxCallTimeMs = (uint)XriConfiguration.GetInstance().MaxCallTimeMs,
+                KeyMode = XriStreamingServerMessage.XSS_KEY_MODE_VOX,
+                TargetType = this.GetTargetType()
             };
         }
 
@@ -86,22 +65,8 @@ namespace TalleNia.XriCall
         protected override void ProcessStreamingServerMessage(XriStreamingServerMessage msg)
         {
             if (msg is XssEventFirstRadioAudio && this.IctState.Value == InterconnectState.WaitingForUserAnswer)
-            {
                 this.AnswerPhone();
-            }
-            var dtmf = msg as XssEventPhoneDtmf;
-            if (dtmf != null && dtmf.PressEvent == DtmfPressEventType.Start)
-            {
-                var sequence = XriConfiguration.GetInstance().DtmfShutdownSequence;
-                this.dtmfDigits.Append(dtmf.Digit);
-                if (!string.IsNullOrEmpty(sequence) && this.dtmfDigits.ToString().EndsWith(sequence))
-                    this.IctState.Value = InterconnectState.DtmfShutdownSequenceDetected;
-            }
-        }
-
-        protected override bool IsCallTimeLimited()
-        {
-            return true;
+            base.ProcessStreamingServerMessage(msg);
         }
 
         private void AnswerPhone()

@@ -250,7 +250,7 @@ namespace Konnetic.Signalling.Sip
                 if (this.connections.TryGetValue(endPoint, out connection) && !connection.IsClosed)
                     return connection;
             }
-            var client = new TcpClient();
+            var client = new TcpClient(endPoint.AddressFamily);
             if (!client.ConnectAsync(endPoint.Address, endPoint.Port).Wait(CONNECT_TIMEOUT_MS))
                 throw new SocketException((int)SocketError.TimedOut);
             var created = new SipConnection(this, client);
