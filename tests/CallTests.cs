@@ -209,6 +209,7 @@ namespace Xri.Tests
             byte[] serverId;
             var invite = this.Dial("5550603", out serverId);
             SipPeer.Write(invite.Item2, SipPeer.Response(invite.Item1, "603 Decline"));
+            Assert.NotNull(this.service.Gateway.Expect("ACK sip:5550603@", SipPeer.Header(invite.Item1, "Call-ID")));
             Assert.NotNull(this.streamingServer.Read(XriStreamingServerMessage.XSS_TEARDOWN, serverId));
         }
 

@@ -115,21 +115,6 @@ namespace Xri.Tests
         }
 
         [Fact]
-        public void Outbound_DeclinedCallShutsDown()
-        {
-            var gateway = this.service.Gateway;
-            XriSipServer.GetInstance().FindSipGateway("127.0.0.1", gateway.Port).IsOnline = true;
-            var session = XriSipServer.GetInstance().GetOutboundSession();
-            session.SetSipUri("1001", "5550000");
-            session.SendInvite();
-            var invite = gateway.ExpectOn("INVITE sip:5550000@");
-            SipPeer.Write(invite.Item2, SipPeer.Response(invite.Item1, "603 Decline"));
-            FakeSite.WaitFor(() => session.State == SipSessionState.Shutdown);
-            Assert.Contains(SipPeer.Header(invite.Item1, "Call-ID"), gateway.Expect("ACK sip:5550000@"));
-            Assert.False(session.SipResource.IsIncall());
-        }
-
-        [Fact]
         public void Gateway_TakesTotalCallsAllowedAndFreesRoom()
         {
             var gateway = XriSipServer.GetInstance().FindSipGateway("127.0.0.1", this.service.Gateway.Port);
