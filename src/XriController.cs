@@ -24,7 +24,6 @@ namespace TalleNia
         private static readonly XriController instance = new XriController();
 
         private readonly XriDebug debug = XriDebug.GetInstance();
-        private readonly List<XrcSite> sites = new List<XrcSite>();
 
         /// <summary>
         /// Every record is read and changed under the lock of this dictionary.
@@ -66,7 +65,6 @@ namespace TalleNia
                 var site = new XrcSite(settings.SiteId, settings.NetworkId, settings.Host, settings.Port);
                 site.OnTcMessage += this.OnSiteMessage;
                 site.OnConnectionStatus += this.OnSiteConnectionStatus;
-                this.sites.Add(site);
                 site.Start();
             }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Pipes;
 using System.Threading;
+using TalleNia.MethodExtensions;
 using TalleNia.Util;
 using TalleNia.XriPipes.Messages;
 using TalleNia.XriPipes.XriStreamingServer;
@@ -117,20 +118,8 @@ namespace TalleNia.XriPipes
 
         private void Deliver(XriStreamingServerMessage msg)
         {
-            var handler = this.OnMessage;
-            if (msg == null || handler == null)
-                return;
-            foreach (XriNpServerListener listener in handler.GetInvocationList())
-            {
-                try
-                {
-                    listener(msg);
-                }
-                catch (Exception e)
-                {
-                    this.debug.LogLine(DebugLvl.XRI_ERR, "Handling streaming server message {0} failed: {1}", msg, e);
-                }
-            }
+            if (msg != null)
+                this.OnMessage.SafeInvoke(msg);
         }
 
         private void Serve()
