@@ -80,11 +80,10 @@ namespace TalleNia.XriSip
         }
 
         /// <summary>
-        /// Refuses the call (603), unless a final response went out already, and ends the session.
+        /// Ends the session, which refuses the call (603) unless a final response went out already.
         /// </summary>
         public void DeclineCall()
         {
-            this.invite.SendResponse(SipStatusCodes.Decline);
             this.State = SipSessionState.Shutdown;
         }
 
