@@ -203,13 +203,15 @@ namespace Xri.Tests
             Assert.NotNull(this.streamingServer.Read(XriStreamingServerMessage.XSS_TEARDOWN, serverId));
         }
 
-        [Fact]
-        public void OutboundCall_DeclinedByTheGatewayEnds()
+        [Theory]
+        [InlineData("5550603", "603 Decline")]
+        [InlineData("5550486", "486 Busy Here")]
+        public void OutboundCall_DeclinedByTheGatewayEnds(string digits, string status)
         {
             byte[] serverId;
-            var invite = this.Dial("5550603", out serverId);
-            SipPeer.Write(invite.Item2, SipPeer.Response(invite.Item1, "603 Decline"));
-            Assert.NotNull(this.service.Gateway.Expect("ACK sip:5550603@", SipPeer.Header(invite.Item1, "Call-ID")));
+            var invite = this.Dial(digits, out serverId);
+            SipPeer.Write(invite.Item2, SipPeer.Response(invite.Item1, status));
+            Assert.NotNull(this.service.Gateway.Expect("ACK sip:" + digits + "@", SipPeer.Header(invite.Item1, "Call-ID")));
             Assert.NotNull(this.streamingServer.Read(XriStreamingServerMessage.XSS_TEARDOWN, serverId));
         }
 

@@ -1,6 +1,9 @@
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
 using TalleNia.Units;
+using TalleNia.Util;
 using TalleNia.Xrc.Site;
 using TalleNia.Xrc.TrustedConnection;
 using TalleNia.Xrc.TrustedConnection.Messages;
@@ -31,6 +34,38 @@ namespace Xri.Tests
                 System.Threading.Thread.Sleep(200);
                 Assert.Equal(2, ((XrcTcSuReg)got.Single()).Su.Id);
             }
+        }
+
+        [Fact]
+        public void Link_StartsAgainAfterAFailedConnectAndAfterAStop()
+        {
+            using (var far = new FakeSite())
+            {
+                var dead = new FakeSite();
+                var server = new XrcTrustedNetServer(1, 1, "127.0.0.1", dead.Port);
+                dead.Dispose();
+                Assert.ThrowsAny<SocketException>(() => server.StartServer());
+                server.Port = far.Port;
+                server.StartServer();
+                Assert.True(server.IsConnected);
+
+                server.StopServer();
+                Thread.Sleep(XrcTrustedNetServer.PING_TIMEOUT_MS - XrcTrustedNetServer.PING_INTERVAL_MS + 1000);
+                server.StartServer();
+                Thread.Sleep(XrcTrustedNetServer.PING_INTERVAL_MS + 1000);
+                Assert.True(server.IsConnected);
+                server.StopServer();
+            }
+        }
+
+        [Fact]
+        public void RingBuffer_TakesASliceFromAnOffset()
+        {
+            var ring = new ByteRingBuffer(4);
+            ring.Write(new byte[] { 9, 1, 2, 3, 4 }, 1, 4);
+            var read = new byte[4];
+            Assert.Equal(4, ring.Read(read, 0, 4));
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, read);
         }
 
         [Fact]

@@ -11,7 +11,7 @@ namespace Xri.Tests
     /// <summary>
     /// The service started once as Program starts it: settings loaded, then the controller. Its peers are
     /// played by the test: two XRC sites, one SIP line, one SIP gateway, a second gateway where nothing
-    /// listens, and the streaming server. Digest is on at the start, so the SIP server holds the credentials, and then
+    /// listens, a second line on the default SIP port, and the streaming server. Digest is on at the start, so the SIP server holds the credentials, and then
     /// switched off; a test that wants it switches it on.
     /// </summary>
     public sealed class ServiceFixture : IDisposable
@@ -37,7 +37,7 @@ namespace Xri.Tests
                 + "<SiteId>4</SiteId><NetworkId>1</NetworkId><Host>127.0.0.1</Host><Port>" + this.OtherSite.Port + "</Port></XrcSiteConfiguration></XrcSites>"
                 + "<Lan1><IpAddress>127.0.0.1</IpAddress></Lan1><SipListenPorts><SipListenPort><Port>" + SipPeer.ServicePort + "</Port></SipListenPort></SipListenPorts>"
                 + "<SipDigestEnabled>true</SipDigestEnabled><SipDigestUsername>xri</SipDigestUsername><SipDigestPassword>secret</SipDigestPassword><SipDigestRealm>test</SipDigestRealm>"
-                + "<SipResources>" + Resource("Line", this.Line.Port) + Resource("Gateway", this.Gateway.Port) + Resource("Gateway", this.DeadPort) + "</SipResources>"
+                + "<SipResources>" + Resource("Line", this.Line.Port) + Resource("Gateway", this.Gateway.Port) + Resource("Gateway", this.DeadPort) + Resource("Line", 5060) + "</SipResources>"
                 + "<TotalCallsAllowed>1</TotalCallsAllowed><MaxCallTimeMs>60000</MaxCallTimeMs><InboundRingTimeoutMs>30000</InboundRingTimeoutMs>"
                 + "<InboundRingIntervalMs>3000</InboundRingIntervalMs><InterconnectSourceId>9000</InterconnectSourceId><PcmUdpPortFirst>40000</PcmUdpPortFirst>"
                 + "<PcmUdpPortLast>40009</PcmUdpPortLast><IpscUdpPortFirst>41000</IpscUdpPortFirst><IpscUdpPortLast>41009</IpscUdpPortLast>"

@@ -17,7 +17,7 @@ namespace Xri.Tests
     /// </summary>
     public sealed class SipPeer : IDisposable
     {
-        public const int ServicePort = 5060;
+        public const int ServicePort = 5070;
 
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly BlockingCollection<Tuple<string, NetworkStream>> received = new BlockingCollection<Tuple<string, NetworkStream>>();

@@ -68,8 +68,10 @@ namespace Xri.Tests
                     var authorization = "Authorization: Digest username=\"xri\", realm=\"test\", nonce=\"" + nonce + "\", uri=\"" + uri + "\", response=\"{0}\", algorithm=MD5\r\n";
                     phone.SendToService(Request("OPTIONS", "xri", 5999, "digest2", string.Format(authorization, response)));
                     Assert.Contains("digest2", phone.Expect("SIP/2.0 200"));
-                    phone.SendToService(Request("OPTIONS", "xri", 5999, "digest3", string.Format(authorization, Md5("wrong"))));
-                    Assert.Null(phone.Expect("SIP/2.0", timeoutMs: 1000));
+                    phone.SendToService(Request("OPTIONS", "xri", 5999, "digest3", string.Format(authorization, response)));
+                    Assert.Contains("digest3", phone.Expect("SIP/2.0 401"));
+                    phone.SendToService(Request("OPTIONS", "xri", 5999, "digest4", string.Format(authorization, Md5("wrong"))));
+                    Assert.Contains("digest4", phone.Expect("SIP/2.0 401"));
                 }
             }
             finally
@@ -84,6 +86,17 @@ namespace Xri.Tests
             using (var phone = new SipPeer())
             {
                 phone.SendToService(Invite(5999, "unknown"));
+                Assert.NotNull(phone.Expect("SIP/2.0 603"));
+            }
+        }
+
+        [Fact]
+        public void Invite_WithNoViaPortComesFromTheDefaultPort()
+        {
+            using (var phone = new SipPeer())
+            {
+                phone.SendToService(Invite(5999, "defaultport", 4242).Replace("TCP 127.0.0.1:5999", "TCP 127.0.0.1"));
+                Assert.NotNull(phone.Expect("SIP/2.0 100"));
                 Assert.NotNull(phone.Expect("SIP/2.0 603"));
             }
         }

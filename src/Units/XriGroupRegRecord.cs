@@ -27,14 +27,17 @@ namespace TalleNia.Units
         }
 
         /// <summary>
-        /// This overload takes no lock and ignores timestamps, so it removes the site even if it
+        /// This overload ignores timestamps, so it removes the site even if it
         /// registered more recently.
         /// </summary>
         public override void Deregister(XrcSite site)
         {
-            if (registeredSites.ContainsKey(site.Key))
+            lock (registeredSites)
             {
-                registeredSites.Remove(site.Key);
+                if (registeredSites.ContainsKey(site.Key))
+                {
+                    registeredSites.Remove(site.Key);
+                }
             }
         }
 

@@ -34,7 +34,7 @@ namespace TalleNia.Util
     public void Write(byte[] inBuf, int start, int len)
     {
       // remaining empty space
-      if (start + len <= this.bufferSize - this.currentSize) // safety check... don't overflow!
+      if (len <= this.bufferSize - this.currentSize) // safety check... don't overflow!
       {
         for (var i = start; i < start + len; i++)
         {
@@ -59,7 +59,7 @@ namespace TalleNia.Util
     {
       var cnt = 0;
       var j = 0;
-      if (buf.Length < start + len - 1)
+      if (buf.Length < start + len)
       {
         throw new Exception("Buffer isn't large enough to support the length.");
       }

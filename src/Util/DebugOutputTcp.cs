@@ -118,12 +118,21 @@ namespace TalleNia.Util
             sw.Write("User Name : ");
             sw.Flush();
             string sUserName = sr.ReadLine();
+            if (sUserName == null)
+            {
+                // The client closed the connection; the caller closes the socket.
+                return false;
+            }
 
             if (sUserName.Equals(DEBUG_USER_ID))
             {
                 sw.Write("Password : ");
                 sw.Flush();
                 string sPassWord = sr.ReadLine();
+                if (sPassWord == null)
+                {
+                    return false;
+                }
                 if (!sPassWord.Equals(DEBUG_PASSWORD))
                 {
                     isAuthenticated = false;

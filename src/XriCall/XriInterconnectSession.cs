@@ -223,10 +223,10 @@ namespace TalleNia.XriCall
             }
 
             // Anything other than a passing reply, including a timeout, a wrong opcode or an
-            // exception from the subclass hook, ends the call. After a timeout this is a second
-            // Shutdown request. DoShutdown's lock and state check let only one of them take
-            // effect.
-            if (!isStreamingServerSetupSuccessful || !this.CallOnStreamingServerSetupSuccessful())
+            // exception from the subclass hook, ends the call, and a session that has already shut
+            // down skips the hook. After a timeout this is a second Shutdown request. DoShutdown's
+            // lock and state check let only one of them take effect.
+            if (!isStreamingServerSetupSuccessful || State == XriSessionState.Shutdown || !this.CallOnStreamingServerSetupSuccessful())
             {
                 this.Shutdown(XriSessionShutdownReason.ErrorShutdown, XriCallStatusDescription.ProtocolError);
             }
@@ -708,7 +708,9 @@ namespace TalleNia.XriCall
                 return;
             }
 
-            if (msg.Target.Type == unitType && this.UnitId == msg.Target.Id && pendingSiteList.Contains(site))
+            bool pending;
+            lock (pendingSiteList) pending = pendingSiteList.Contains(site);
+            if (msg.Target.Type == unitType && this.UnitId == msg.Target.Id && pending)
             {
                 XriSession.debug.LogClpLine(XriSipSession.CallId, this.CallId, XriCallType.Unknown, "Handle XRC Response UnitID:{0} Result:{1} Message:{2}", this.UnitId, msg.Result, msg.ToString());
 
@@ -734,13 +736,13 @@ namespace TalleNia.XriCall
                     request.TargetType = XssAddTarget.XSS_TARGET_TYPE_CLIENT;
                     XriSession.debug.LogClpLine(XriSipSession.CallId, this.CallId, XriCallType.Unknown, "0000 Sending XSS add target {0}", request);
                     XriSession.controller.StreamingServerSend(request);
-                    pendingSiteList.Remove(site);
+                    lock (pendingSiteList) pendingSiteList.Remove(site);
                 }
                 else if (msg.Result != TcCallRequestResultCode.Pending)
                 {
                     XriSession.debug.LogClpLine(XriSipSession.CallId, this.CallId, XriCallType.Unknown, "XRC removed due to pending state.  No busy q for interconenct.");
                     RemoveFromSiteList(site);
-                    pendingSiteList.Remove(site);                 
+                    lock (pendingSiteList) pendingSiteList.Remove(site);                 
                 }
                 else if (msg.Result == TcCallRequestResultCode.Pending)
                 {
@@ -1007,7 +1009,7 @@ namespace TalleNia.XriCall
                         {
                             // A NetCallResponse opcode whose body is not an XrcTcNetCallResponse
                             // puts the site in pendingSiteList.
-                            pendingSiteList.Add(site);
+                            lock (pendingSiteList) pendingSiteList.Add(site);
                         }
                     }
                     #endregion
@@ -1060,7 +1062,7 @@ namespace TalleNia.XriCall
         /// </summary>
         protected virtual void OnPendingXrc(XrcSite site)
         {
-            pendingSiteList.Add(site);
+            lock (pendingSiteList) pendingSiteList.Add(site);
             if (IctState.Value != InterconnectState.Incall)
             {
                 if (debug[DebugLvl.XRI_CLP])

@@ -97,6 +97,13 @@ namespace TalleNia.XriSip
                     State = SipSessionState.Shutdown;
                     break;
                 default:
+                    // Any other final error ends the call as a decline does.
+                    if (response.StatusCode >= (SipStatusCode)300)
+                    {
+                        if (XriDebug.GetInstance()[DebugLvl.SIP_SES])
+                            XriDebug.GetInstance().LogLine(DebugLvl.SIP_SES, "SIP Shutdown SIP Peer refused with {0}.{1}", (int)response.StatusCode, CallId);
+                        State = SipSessionState.Shutdown;
+                    }
                     break;
             }
 

@@ -20,8 +20,10 @@ namespace TalleNia.XriSip
         private List<ISipResource> resourceTab = new List<ISipResource>();
         private Dictionary<string,SipSession> activeSessions = new Dictionary<string,SipSession>();
         private object requestLocker = new object();
+        private HashSet<string> issuedNonces = new HashSet<string>();
         private const int PING_TIMER_MS = 5000;
         private const int MISSED_ICMP_PING_THRESHOLD = 3;
+        private const int SIP_DEFAULT_PORT = 5060;
 
         private static XriSipServer inst;
         private IPEndPoint sipProxy;
@@ -68,6 +70,7 @@ namespace TalleNia.XriSip
                 if (x.Type == XriSipResourceType.Line)
                 {
                     resourceTab.Add(new XriSipLine(x.Host, x.Port));
+                    sipCore.ServerTransactionCreated -= SipCoreOnServerTransactionCreated;
                     sipCore.ServerTransactionCreated += SipCoreOnServerTransactionCreated;
                 }
 
@@ -164,9 +167,12 @@ namespace TalleNia.XriSip
             {
                 if(state == SipSessionState.Shutdown)
                 {
-                    if(activeSessions.ContainsKey(sender.CallId))
+                    lock (activeSessions)
                     {
-                        activeSessions.Remove(sender.CallId);
+                        if(activeSessions.ContainsKey(sender.CallId))
+                        {
+                            activeSessions.Remove(sender.CallId);
+                        }
                     }
                 }
             };
@@ -179,7 +185,7 @@ namespace TalleNia.XriSip
 
                 if (XriDebug.GetInstance()[DebugLvl.SIP_SVR])
                 {
-                    XriDebug.GetInstance().LogLine(DebugLvl.SIP_SVR, "Invite received without authorization and auth needed. Inivte:{0}", invite.ToString());
+                    XriDebug.GetInstance().LogLine(DebugLvl.SIP_SVR, "Invite received without valid authorization and auth needed. Inivte:{0}", invite.ToString());
                 }
 
                 return;
@@ -276,7 +282,7 @@ namespace TalleNia.XriSip
             }
 
             string host = invite.ViaHeaders[0].SentBy.AddressText;
-            int port = invite.ViaHeaders[0].SentBy.Port ?? 0;
+            int port = invite.ViaHeaders[0].SentBy.Port ?? SIP_DEFAULT_PORT;
 
             ISipResource resource;
 
@@ -357,7 +363,7 @@ namespace TalleNia.XriSip
         {
             if (XriDebug.GetInstance()[DebugLvl.SIP_SVR])
             {
-                XriDebug.GetInstance().LogLine(DebugLvl.SIP_SVR, "Unhandled Request:", request);    
+                XriDebug.GetInstance().LogLine(DebugLvl.SIP_SVR, "Unhandled Request:{0}", request);    
             }
             
         }
@@ -366,22 +372,6 @@ namespace TalleNia.XriSip
         {
             if (XriConfiguration.GetInstance().SipDigestEnabled)
             {
-                if (request.AuthorizationHeaders.Count == 0)
-                {
-                    SipResponse response = new SipResponse(request, SipStatusCodes.Unauthorized);
-                    response.WwwAuthenticateHeaders.Add(new WwwAuthenticateHeaderField()
-                    {
-                        Realm = XriConfiguration.GetInstance().SipDigestRealm, 
-                        Nonce = HttpDigestAuthenticator.CreateNonce(),
-                        Algorithm = "MD5"
-                    });
-                    
-                    Send(response);
-
-                    return true;
-                }
-
-                
                 foreach (AuthorizationHeaderField auth in request.AuthorizationHeaders)
                 {
                     bool matchesExpected = true;
@@ -401,11 +391,24 @@ namespace TalleNia.XriSip
                         matchesExpected &= auth.Response == HttpDigestAuthenticator.CreateResponse(data, credentials);
                     }
 
-                    if (matchesExpected)
+                    // A nonce this server issued counts once, so a replayed header is challenged again.
+                    if (matchesExpected && issuedNonces.Remove(auth.Nonce))
                     {
                         return false;
                     }
                 }
+
+                string nonce = HttpDigestAuthenticator.CreateNonce();
+                issuedNonces.Add(nonce);
+                SipResponse response = new SipResponse(request, SipStatusCodes.Unauthorized);
+                response.WwwAuthenticateHeaders.Add(new WwwAuthenticateHeaderField()
+                {
+                    Realm = XriConfiguration.GetInstance().SipDigestRealm, 
+                    Nonce = nonce,
+                    Algorithm = "MD5"
+                });
+                
+                Send(response);
 
                 return true;
                    
@@ -519,7 +522,7 @@ namespace TalleNia.XriSip
                                 try
                                 {
                                     // send ICMP ping to see if the resource is actuall there
-                                    Ping raw = new Ping();
+                                    using Ping raw = new Ping();
                                     PingReply reply = raw.Send(sipResource.SipEndPoint.Address, 500);
                                     if (reply != null && reply.Status == IPStatus.Success)
                                     {

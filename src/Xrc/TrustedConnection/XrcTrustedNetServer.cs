@@ -130,9 +130,9 @@ namespace TalleNia.Xrc.TrustedConnection
             {
                 if (!running)
                 {
-                    running = true;
                     sock = new TcpClient(HostAddress, Port);
-                    lastPingReceived.Start();
+                    running = true;
+                    lastPingReceived.Restart();
                     writerThread = new Thread(Writer);
                     writerThread.IsBackground = true;
                     writerThread.Start();
@@ -190,7 +190,7 @@ namespace TalleNia.Xrc.TrustedConnection
                             writerThread.Interrupt();
                             writerThread = null;
                         }
-                        if (sock != null && sock.Connected)
+                        if (sock != null)
                         {
                             sock.Close();
                             sock = null;
@@ -578,7 +578,7 @@ namespace TalleNia.Xrc.TrustedConnection
 
             private void OnMessage(object sender, XrcTcMsg msg)
             {
-                if (msg.MessageId.SequenceEqual(Sent.MessageId))
+                if (Sent != null && msg.MessageId.SequenceEqual(Sent.MessageId))
                 {
                     lock (ResultLocker)
                     {
