@@ -94,7 +94,11 @@ namespace Xri.Tests
                 var lost = FakeStreamingServer.Frame(new XssEventLostAudio { ServerId = call.StreamingServerId });
                 var badHash = FakeStreamingServer.Frame(new XssEventMaxCallTimeExceeded { ServerId = call.StreamingServerId });
                 badHash[XriStreamingServerMessage.SIZE_OF_HEADER_CHECKSUMMED] ^= 0xFF;
-                this.streamingServer.Write(audio.Concat(badHash).Concat(lost).ToArray());
+                // a header hash that matches, but no start word: not a header
+                var noStartWord = new byte[XriStreamingServerMessage.SIZE_OF_BASE_CLASS];
+                noStartWord[2] = 4;
+                BitConverter.GetBytes(TridentCommon.ByteShift.Fletcher16(noStartWord, 0, XriStreamingServerMessage.SIZE_OF_HEADER_CHECKSUMMED)).CopyTo(noStartWord, XriStreamingServerMessage.SIZE_OF_HEADER_CHECKSUMMED);
+                this.streamingServer.Write(audio.Concat(badHash).Concat(noStartWord).Concat(lost).ToArray());
                 FakeSite.WaitFor(() => call.Got.Count == 3);
                 Thread.Sleep(200);
                 Assert.Equal(new[] { typeof(XssEventFirstRadioAudio), typeof(XssEventFirstRadioAudio), typeof(XssEventLostAudio) }, call.Got.Select(msg => msg.GetType()));

@@ -11,7 +11,8 @@ namespace TalleNia.XriPipes
 {
     /// <summary>
     /// The named-pipe server the streaming server connects to, one connection at a time. Incoming bytes
-    /// go through a ByteRingBuffer; a whole message (a valid header, then its body with the right hash)
+    /// go through a ByteRingBuffer; a whole message (a header that starts with the start word and has the
+    /// right header hash, then its body with the right hash)
     /// is decoded by XssMessageFactory and raised on OnMessage. Bytes that do not start a valid header are
     /// dropped one at a time until one does.
     /// </summary>
@@ -92,7 +93,8 @@ namespace TalleNia.XriPipes
                     if (this.headerFill < this.header.Length)
                         return;
                     int bodyLength;
-                    if (!XriStreamingServerMessage.ValidateHeader(this.header, this.header.Length, out this.frameOpcode, out bodyLength, out this.frameBodyHash))
+                    if (this.header[0] != XriStreamingServerMessage.START_WORD_LOW || this.header[1] != XriStreamingServerMessage.START_WORD_HIGH
+                        || !XriStreamingServerMessage.ValidateHeader(this.header, this.header.Length, out this.frameOpcode, out bodyLength, out this.frameBodyHash))
                     {
                         Array.Copy(this.header, 1, this.header, 0, this.header.Length - 1);
                         this.headerFill--;
