@@ -392,14 +392,23 @@ namespace TalleNia.XriSip
                     }
 
                     // A nonce this server issued counts once, so a replayed header is challenged again.
-                    if (matchesExpected && issuedNonces.Remove(auth.Nonce))
+                    if (matchesExpected)
                     {
-                        return false;
+                        lock (issuedNonces)
+                        {
+                            if (issuedNonces.Remove(auth.Nonce))
+                            {
+                                return false;
+                            }
+                        }
                     }
                 }
 
                 string nonce = HttpDigestAuthenticator.CreateNonce();
-                issuedNonces.Add(nonce);
+                lock (issuedNonces)
+                {
+                    issuedNonces.Add(nonce);
+                }
                 SipResponse response = new SipResponse(request, SipStatusCodes.Unauthorized);
                 response.WwwAuthenticateHeaders.Add(new WwwAuthenticateHeaderField()
                 {
