@@ -123,6 +123,10 @@ namespace TalleNia.XriSip
         public void Stop()
         {
             IsRunning = false; 
+            if (sipCore != null)
+            {
+                sipCore.Stop();
+            }
         }
 
         /// <summary>

@@ -50,10 +50,28 @@ namespace Konnetic.Signalling.Sip
             this.listener.Start();
             new Thread(() =>
             {
-                while (true)
-                    this.Add(new SipConnection(this, this.listener.AcceptTcpClient()));
+                try
+                {
+                    while (true)
+                        this.Add(new SipConnection(this, this.listener.AcceptTcpClient()));
+                }
+                catch (SocketException)
+                {
+                    // Stop ended the listener.
+                }
             }) { IsBackground = true }.Start();
             this.expiryTimer = new Timer(state => this.Expire(), null, 250, 250);
+        }
+
+        /// <summary>
+        /// Stops listening and closes every kept connection.
+        /// </summary>
+        public void Stop()
+        {
+            this.listener.Stop();
+            this.expiryTimer.Dispose();
+            lock (this.connections)
+                this.connections.Values.ToList().ForEach(connection => connection.Close());
         }
 
         public void SendRequest(SipRequest request)
@@ -310,6 +328,11 @@ namespace Konnetic.Signalling.Sip
             lock (this.stream)
                 this.stream.Write(data, 0, data.Length);
             this.core.OnSent(this, data);
+        }
+
+        internal void Close()
+        {
+            this.client.Close();
         }
 
         private void Read()
