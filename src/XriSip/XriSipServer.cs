@@ -123,10 +123,7 @@ namespace TalleNia.XriSip
         public void Stop()
         {
             IsRunning = false; 
-            if (sipCore != null)
-            {
-                sipCore.Stop();
-            }
+            sipCore.Stop();
         }
 
         /// <summary>
