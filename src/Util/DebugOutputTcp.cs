@@ -85,7 +85,18 @@ namespace TalleNia.Util
                     {
                         Socket newConnection = listener.AcceptSocket();
                         DebugClient client = new DebugClient { socket = newConnection, command = String.Empty };
-                        if (PassAuthentication(client))
+                        bool passed;
+                        try
+                        {
+                            passed = PassAuthentication(client);
+                        }
+                        catch
+                        {
+                            // A client that resets the connection during the login is closed as one that closes it.
+                            client.socket.Close();
+                            throw;
+                        }
+                        if (passed)
                         {
                             using (new WriteLock(clientsLock))
                             {
