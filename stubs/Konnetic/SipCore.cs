@@ -269,8 +269,16 @@ namespace Konnetic.Signalling.Sip
                     return connection;
             }
             var client = new TcpClient(endPoint.AddressFamily);
-            if (!client.ConnectAsync(endPoint.Address, endPoint.Port).Wait(CONNECT_TIMEOUT_MS))
-                throw new SocketException((int)SocketError.TimedOut);
+            try
+            {
+                if (!client.ConnectAsync(endPoint.Address, endPoint.Port).Wait(CONNECT_TIMEOUT_MS))
+                    throw new SocketException((int)SocketError.TimedOut);
+            }
+            catch (Exception)
+            {
+                client.Dispose();
+                throw;
+            }
             var created = new SipConnection(this, client);
             this.Add(created);
             return created;
