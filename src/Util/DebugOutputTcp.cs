@@ -17,6 +17,7 @@ namespace TalleNia.Util
 
         private const string DEBUG_USER_ID = "DebugXRI";
         private const string DEBUG_PASSWORD = "<DEBUG_PASSWORD>";
+        private const int LOGIN_TIMEOUT_MS = 30000;
 
         private bool isRunning;
         private TcpListener listener = new TcpListener(IPAddress.Any, 5555);
@@ -84,6 +85,7 @@ namespace TalleNia.Util
                     if (listener != null && listener.Pending())
                     {
                         Socket newConnection = listener.AcceptSocket();
+                        newConnection.ReceiveTimeout = LOGIN_TIMEOUT_MS;
                         DebugClient client = new DebugClient { socket = newConnection, command = String.Empty };
                         bool passed;
                         try
@@ -92,7 +94,7 @@ namespace TalleNia.Util
                         }
                         catch
                         {
-                            // A client that resets the connection during the login is closed as one that closes it.
+                            // A client that resets the connection, or sends nothing within the login timeout, is closed as one that closes it.
                             client.socket.Close();
                             throw;
                         }
