@@ -1,13 +1,3 @@
-using TalleNia.Xrc.Misc;
-using TalleNia.Xrc;
-using TalleNia.XriSip;
-using TalleNia.Xrc.TrustedConnection.Messages;
-using TalleNia.Xrc.Network;
-using TalleNia.Xrc.Networking.Messages;
-using TalleNia.XriPipes.XriStreamingServer;
-using TalleNia.XriPipes;
-using TalleNia.XriPipes.Messages;
-
 namespace TalleNia.XriCall
 {
     /// <summary>
@@ -23,7 +13,7 @@ namespace TalleNia.XriCall
     }
 
     /// <summary>
-    /// The InterconnectFSM states
+    /// The XriSession states
     /// </summary>
     public enum XriSessionState
     {
@@ -36,9 +26,9 @@ namespace TalleNia.XriCall
     }
 
     /// <summary>
-    /// Triggered when the XriSessionFSM changes states
+    /// Triggered when the XriSession changes states
     /// </summary>
     /// <param name="state">The new XriSessionState</param>
-    /// <param name="sender">The XriSessionFSM</param> 
+    /// <param name="sender">The XriSession</param> 
     public delegate void XriSessionStateChangeHandler(XriSessionState state, XriSession sender);
 }

@@ -1,6 +1,5 @@
 using TalleNia.XriCall;
 using TalleNia.Xrc.Networking.Messages;
-using TalleNia.Xrc.Network;
 using TalleNia.Xrc.TrustedConnection.Messages;
 
 namespace TalleNia.Xrc.Site
