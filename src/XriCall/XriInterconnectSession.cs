@@ -86,7 +86,7 @@ namespace TalleNia.XriCall
             this.UnitId = unitId;
             this.unitType = unitType;
             this.siteList.Add(xrcSite);
-            this.AssignedIpscOutUpdPort = assignedIpscOutPort;
+            this.AssignedIpscOutUdpPort = assignedIpscOutPort;
             this.WatchSiteMessages();
         }
 
@@ -122,7 +122,7 @@ namespace TalleNia.XriCall
         public int AssignedSourceId { get; set; }
         public int AssignedPcmInUdpPort { get; set; }
         public int AssignedPcmOutUdpPort { get; set; }
-        public int AssignedIpscOutUpdPort { get; set; }
+        public int AssignedIpscOutUdpPort { get; set; }
         public string Line { get; set; }
 
         #region IStreamingServerUser Members
@@ -141,10 +141,9 @@ namespace TalleNia.XriCall
                     {
                         debug.LogClpLine(XriSipSession.CallId, this.CallId, XriCallType.Unknown, "SS Lost audio.  Call over.");
                     }
-                    bool needToCallAdhocDisconnect = true;
                     // Uses the default spawn, so the shutdown runs on a pool task and the
                     // streaming server callback returns without waiting for it.
-                    Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.CompletedCall, needToCallAdhocDisconnect);
+                    Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.CompletedCall, true);
                     return;
                 }
             }
@@ -200,7 +199,7 @@ namespace TalleNia.XriCall
                                     {
                                         debug.LogClpLine(XriSipSession.CallId, this.CallId, XriCallType.Outgoing, "Streaming server setup was successful but session already shutdown.  Ending session.");
                                     }
-                                    XriSession.controller.StreamingServerSend((new XssTeardown(StreamingServerId)));
+                                    XriSession.controller.StreamingServerSend(new XssTeardown(StreamingServerId));
                                 }
                             }
                             else
@@ -408,15 +407,13 @@ namespace TalleNia.XriCall
             this.IctState.TouchStoredElapsedTime();           
             if (State == XriSessionState.Incall)
             {
-                var isCallShutdown = false;
                 switch (this.IctState.Value)
                 {
                     case InterconnectState.Idle:
                         break;
 
                     case InterconnectState.LastSiteLeftCall:
-                        isCallShutdown = false;
-                        OnLastSiteLeftcall(isCallShutdown);
+                        OnLastSiteLeftCall(false);
                         break;
 
                     case InterconnectState.NoPermission:
@@ -426,8 +423,7 @@ namespace TalleNia.XriCall
                         }
                         this.BlockPlayWave(XriMessageConstants.WAVE_RADIO_NO_ANSWER_OUTBOUND);                 
                         this.BlockPlayWave(XriMessageConstants.BEEP_ERROR);
-                        var isCallShutdown5 = false;
-                        this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.RadioUnavailable, isCallShutdown5);
+                        this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.RadioUnavailable, false);
                         break;
                         
                     case InterconnectState.RadioDidNotAnswer:
@@ -437,8 +433,7 @@ namespace TalleNia.XriCall
                         }
                         this.BlockPlayWave(XriMessageConstants.WAVE_RADIO_NO_ANSWER_OUTBOUND);
                         this.BlockPlayWave(XriMessageConstants.BEEP_ERROR);
-                        var isCallShutdown3 = false;
-                        this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.RadioUnavailable, isCallShutdown3);
+                        this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.RadioUnavailable, false);
                         break;
 
                     case InterconnectState.DtmfShutdownSequenceDetected:
@@ -447,8 +442,7 @@ namespace TalleNia.XriCall
                             debug.LogClpLine(XriSipSession.CallId, this.CallId, XriCallType.Outgoing, "Shutting down call due to user DTMF shutdown sequence.");
                         }
                         this.BlockPlayWave(XriMessageConstants.BEEP_ERROR);
-                        var isCallShutdownDtmf = false;
-                        this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.CompletedCall, isCallShutdownDtmf);
+                        this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.CompletedCall, false);
                         break;
 
                     case InterconnectState.Incall:
@@ -462,8 +456,7 @@ namespace TalleNia.XriCall
                                     debug.LogClpLine( this.XriSipSession.CallId, this.CallId, XriCallType.Unknown, "Ending call due to max call timeout call ms now {0}", this.IctState.Milliseconds);
                                 }
                                 this.BlockPlayWave(XriMessageConstants.WAVE_CALL_TIMEOUT);
-                                bool isCallShutdown2 = false;
-                                this.Shutdown(XriSessionShutdownReason.ErrorShutdown, XriCallStatusDescription.CallTimeout, isCallShutdown2);
+                                this.Shutdown(XriSessionShutdownReason.ErrorShutdown, XriCallStatusDescription.CallTimeout, false);
                             }
                             else if (this.IctState.Milliseconds >= XriConfiguration.GetInstance().MaxCallTimeMs - OFFSET_TO_PLAY_EXPIRED_WARNING_MS 
                                     && this.IctState.Milliseconds - lastExpiredPlaytime  >= EXPIRED_WARNING_INTERVAL_MS)
@@ -473,7 +466,7 @@ namespace TalleNia.XriCall
                                     debug.LogClpLine(XriSipSession.CallId, this.CallId, XriCallType.Unknown, "Playing end call warning.");
                                 }
                                 this.lastExpiredPlaytime = this.IctState.Milliseconds;
-                                this.PlayWave(XriMessageConstants.WAVE_CALL_TIME_EXPIRED, 3u);
+                                this.PlayWave(XriMessageConstants.WAVE_CALL_TIME_EXPIRED, XriStreamingServerMessage.WAV_DIR_BOTH);
                             }
                         }
                         break;
@@ -490,8 +483,7 @@ namespace TalleNia.XriCall
                                 debug.LogClpLine(XriSipSession.CallId, this.CallId, XriCallType.Unknown, "Ending call due to inbound ring timeout.");
                             }
                             this.BlockPlayWave(XriMessageConstants.WAVE_RADIO_NO_ANSWER_OUTBOUND);
-                            var isCallShutdownInboundTimeout = false;
-                            this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.RadioUnavailable, isCallShutdownInboundTimeout);
+                            this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.RadioUnavailable, false);
                         }
                         else if (this.ringTimer.ElapsedMilliseconds >= XriConfiguration.GetInstance().InboundRingIntervalMs)
                         {
@@ -524,13 +516,11 @@ namespace TalleNia.XriCall
                         break;
 
                     case InterconnectState.WaitingForStreamingServerReply:
-                        var spawn2 = false;
-                        CheckStreamingServerTimeout(spawn2);
+                        CheckStreamingServerTimeout(false);
                         break;
 
                     case InterconnectState.WaitingForXrcSiteReply:
-                        var spawn3 = false;
-                        this.CheckXrcTimeout(spawn3);
+                        this.CheckXrcTimeout(false);
                         break;
                    
                     case InterconnectState.WaitingForPhoneNumber:
@@ -542,22 +532,18 @@ namespace TalleNia.XriCall
                             {
                                 debug.LogClpLine(XriSipSession.CallId, this.CallId, XriCallType.Unknown, "Ending call due to dial timeout.");
                             }
-                            var isCallShutdown1 = false;
-                            this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.CompletedCall, isCallShutdown1);
+                            this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.CompletedCall, false);
                         }
                         break;
                     case InterconnectState.RadioRoamed:
                         this.BlockPlayWave(XriMessageConstants.WAVE_RADIO_NO_ANSWER_OUTBOUND);
-                        var isCallShutdownRadioRoamed = false;
-                        this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.RadioUnavailable, isCallShutdownRadioRoamed);
+                        this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.RadioUnavailable, false);
                         break;
                     case InterconnectState.WaitingForSipOK:
-                        var spawn1 = false;
-                        this.CheckOutboundSipOkTimeout(spawn1);
+                        this.CheckOutboundSipOkTimeout(false);
                         break;
                     case InterconnectState.InformXrcNoResources:
-                        var isCallShutdown4 = false;
-                        this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.ProtocolError, isCallShutdown4);
+                        this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.ProtocolError, false);
                         break;
                     case InterconnectState.InformSipNoSu:
                         break;                  
@@ -647,7 +633,7 @@ namespace TalleNia.XriCall
         }
 
         /// <summary>
-        /// The site list lock is held across OnLastSiteLeftcall(true). Because that call spawns,
+        /// The site list lock is held across OnLastSiteLeftCall(true). Because that call spawns,
         /// the shutdown does not run under this lock.
         /// </summary>
         public void HandleXrcSiteDisconnect(XrcSite site)
@@ -668,7 +654,7 @@ namespace TalleNia.XriCall
                         {
                             debug.LogClpLine(XriSipSession.CallId, this.CallId, XriCallType.Unknown, "Ending call due to last site gone.");
                         }
-                        OnLastSiteLeftcall(true);
+                        OnLastSiteLeftCall(true);
                     }
                 }
             }
@@ -769,7 +755,7 @@ namespace TalleNia.XriCall
 
                 if (isEmpty)
                 {
-                    OnLastSiteLeftcall(true);
+                    OnLastSiteLeftCall(true);
                 }
             }
         }
@@ -808,7 +794,7 @@ namespace TalleNia.XriCall
                     {
                         this.IctState.Value = InterconnectState.LastSiteLeftCall;
                     }
-                    OnLastSiteLeftcall(true);
+                    OnLastSiteLeftCall(true);
                 }
             }
         }
@@ -837,7 +823,7 @@ namespace TalleNia.XriCall
         /// With spawn true, the teardown runs on a pool task, off the caller's thread and outside
         /// any locks the caller holds.
         /// </summary>
-        protected void OnLastSiteLeftcall(bool spawn = true)
+        protected void OnLastSiteLeftCall(bool spawn = true)
         {
             if (spawn)
             {
@@ -868,8 +854,7 @@ namespace TalleNia.XriCall
                                 debug.LogClpLine(XriSipSession.CallId, this.CallId, XriCallType.Unknown, "Last site left the call.  Call over");
                             }
                             this.BlockPlayWave(XriMessageConstants.BEEP_ERROR);
-                            var isCallShutdown = false;
-                            this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.CompletedCall, isCallShutdown);
+                            this.Shutdown(XriSessionShutdownReason.NormalShutdown, XriCallStatusDescription.CompletedCall, false);
                         }
                     }
                 }
@@ -1133,7 +1118,7 @@ namespace TalleNia.XriCall
                 {
                     if (tryLock.GotLock && State != XriSessionState.Shutdown)
                     {
-                        this.BlockPlayWave(13u);
+                        this.BlockPlayWave(XriStreamingServerMessage.PROMPT_GOODBYE);
                         // An inbound call that never reached Incall is rejected, not just dropped.
                         if (State != XriSessionState.Incall && this.XriSipSession is XriSipInboundSession)
                         {
@@ -1188,7 +1173,7 @@ namespace TalleNia.XriCall
             result.Append(" IpscInUdp:");
             result.Append(this.AssignedIpscInUdpPort);
             result.Append(" IpscOutUdp:");
-            result.Append(this.AssignedIpscOutUpdPort);
+            result.Append(this.AssignedIpscOutUdpPort);
             result.Append(" Source ID:");
             result.Append(this.AssignedSourceId);
             result.Append(" PcmInUdp:");
@@ -1257,13 +1242,13 @@ namespace TalleNia.XriCall
             switch (XriSipSession.Codec)
             {
                 case CodecType.G711_PCMU:
-                    targetType = XriMessageConstants.AUDIO_AUDIOT_TYPE_PCMU;
+                    targetType = XriMessageConstants.AUDIO_TARGET_TYPE_PCMU;
                     break;
                 case CodecType.G711_PCMA:
-                    targetType = XriMessageConstants.AUDIO_AUDIOT_TYPE_PCMA;
+                    targetType = XriMessageConstants.AUDIO_TARGET_TYPE_PCMA;
                     break;
                 default:
-                    targetType = XriMessageConstants.AUDIO_AUDIOT_TYPE_ERROR;
+                    targetType = XriMessageConstants.AUDIO_TARGET_TYPE_ERROR;
                     if (XriSession.debug[DebugLvl.XRI_ERR])
                     {
                         XriSession.debug.LogLine(DebugLvl.XRI_ERR, "Error in XriInterconnectSession::GetTargetType() - Unknown AudioEncodingPayload: {0}", XriSipSession.Codec);

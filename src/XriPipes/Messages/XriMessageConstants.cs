@@ -15,12 +15,12 @@ namespace TalleNia.XriPipes.Messages
         public const uint WAVE_RADIO_ANSWER_EXPIRED = XriStreamingServerMessage.PROMPT_DIAL_TIME_EXPIRED;
         public const uint WAVE_RADIO_INVALID = XriStreamingServerMessage.PROMPT_RADIO_ID_INVALID;
 
-        public const uint AUDIO_AUDIOT_TYPE_PCMU = XriStreamingServerMessage.XSS_TARGET_TYPE_G711_ULAW;
-        public const uint AUDIO_AUDIOT_TYPE_PCMA = XriStreamingServerMessage.XSS_TARGET_TYPE_G711_ALAW;
+        public const uint AUDIO_TARGET_TYPE_PCMU = XriStreamingServerMessage.XSS_TARGET_TYPE_G711_ULAW;
+        public const uint AUDIO_TARGET_TYPE_PCMA = XriStreamingServerMessage.XSS_TARGET_TYPE_G711_ALAW;
 
         /// <summary>
         /// No audio type: the phone's codec is neither PCMU nor PCMA.
         /// </summary>
-        public const uint AUDIO_AUDIOT_TYPE_ERROR = uint.MaxValue;
+        public const uint AUDIO_TARGET_TYPE_ERROR = uint.MaxValue;
     }
 }
