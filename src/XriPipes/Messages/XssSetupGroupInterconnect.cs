@@ -20,7 +20,7 @@ namespace TalleNia.XriPipes.Messages
 
         public XssSetupGroupInterconnect()
         {
-            ServerType = 2;
+            ServerType = XSS_SERVER_TYPE_GROUP_INTERCONNECT;
         }
 
         protected override void DoEncode(System.IO.BinaryWriter bw)

@@ -18,7 +18,7 @@ namespace TalleNia.XriPipes.Messages
         public XssSetupPcmToIpsc()
             : base()
         {
-            this.ServerType = 1;
+            this.ServerType = XSS_SERVER_TYPE_PCM_TO_IPSC;
         }
 
         protected override void DoEncode(BinaryWriter bw)

@@ -13,7 +13,7 @@ namespace TalleNia.XriPipes.Messages
         /// <summary>
         /// the tlv op-code for the PCM to IPSC stream setup response message. 
         /// </summary>
-        public const int OP_CODE = 0x02;
+        public const int OP_CODE = XSS_SETUP_RSP;
 
         public byte ServerType
         {

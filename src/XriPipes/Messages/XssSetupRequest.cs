@@ -11,7 +11,7 @@ namespace TalleNia.XriPipes.Messages
     /// <summary>
     /// Same value as XSS_SETUP_REQ. Every setup variant shares it and ServerType tells them apart.
     /// </summary>
-    public const int OP_CODE = 1;
+    public const int OP_CODE = XSS_SETUP_REQ;
     
     /// <summary>
     /// Mode to start the interconnect in.

@@ -9,7 +9,7 @@ namespace TalleNia.XriPipes.Messages
     ///</summary>
     public class XssTeardown : XriStreamingServerMessage
     {
-        public const int OP_CODE = 0x04;
+        public const int OP_CODE = XSS_TEARDOWN;
 
         public byte[] StreamingServerId = new byte[16];
 

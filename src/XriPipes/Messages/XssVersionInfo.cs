@@ -6,7 +6,7 @@ namespace TalleNia.XriPipes.Messages
 {
     class XssVersionInfo : XriStreamingServerMessage
     {
-        public const int OP_CODE = 0xfffa;
+        public const int OP_CODE = XSS_VERSION_INFO;
 
         public ulong Version
         {
