@@ -74,9 +74,9 @@ namespace TalleNia.XriSip
 
             State = SipSessionState.Shutdown;
         }
-        global::Konnetic.Signalling.Sip.SipResponse okResponse = null;
+        SipResponse okResponse = null;
 
-        private void HandleResponse(global::Konnetic.Signalling.Sip.SipResponse response)
+        private void HandleResponse(SipResponse response)
         {
             switch (response.StatusCode)
             {
@@ -109,7 +109,7 @@ namespace TalleNia.XriSip
 
         }
 
-        private void HandleOk(global::Konnetic.Signalling.Sip.SipResponse ok)
+        private void HandleOk(SipResponse ok)
         {
             if (this.okResponse != null)
                 return;

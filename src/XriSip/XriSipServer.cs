@@ -502,7 +502,7 @@ namespace TalleNia.XriSip
         {
             if(IsRunning)
             {
-                ThreadStart s = new ThreadStart(() =>
+                ThreadStart pingWorker = new ThreadStart(() =>
                 {
                     
                     LinkedList<ISipResource> pingResources = new LinkedList<ISipResource>();
@@ -514,10 +514,10 @@ namespace TalleNia.XriSip
                     }                    
 
                     // number of pings we've missed so trigger offline state after offline threshold
-                    Dictionary<ISipResource, int> l = new Dictionary<ISipResource, int>();
+                    Dictionary<ISipResource, int> missedPingCounts = new Dictionary<ISipResource, int>();
                     foreach(ISipResource r in resourceTab)
                     {
-                        l.Add(r, 0);
+                        missedPingCounts.Add(r, 0);
                     }
 
                     
@@ -541,7 +541,7 @@ namespace TalleNia.XriSip
                                             XriDebug.GetInstance().LogLine(DebugLvl.XRI_SIP_RESOURCE, "SipResource ICMP Ping:{0}:{1} - {2}", reply.Status.ToString(), reply.RoundtripTime.ToString(), sipResource.ToString());
                                         }
 
-                                        l[sipResource] = 0; // reset the missed ping counter
+                                        missedPingCounts[sipResource] = 0; // reset the missed ping counter
 
                                         // send proper options request after the ICMP test was successful
 
@@ -577,8 +577,8 @@ namespace TalleNia.XriSip
                                     }
                                     else
                                     {
-                                        int missedPings = l[sipResource] + 1;
-                                        l[sipResource] = missedPings;
+                                        int missedPings = missedPingCounts[sipResource] + 1;
+                                        missedPingCounts[sipResource] = missedPings;
 
                                         if (missedPings >= MISSED_ICMP_PING_THRESHOLD)
                                         {
@@ -621,7 +621,7 @@ namespace TalleNia.XriSip
 
                 });
 
-                new Thread(s){IsBackground = true}.Start();
+                new Thread(pingWorker){IsBackground = true}.Start();
             }
             else
             {

@@ -64,10 +64,10 @@ namespace TalleNia.Xrc.TrustedConnection
                 XrcTcMsgHandler newValue;
                 do
                 {
-                    originalValue = df;
+                    originalValue = onXrcTcMsg;
                     newValue = (XrcTcMsgHandler)Delegate.Combine(originalValue, value);
                 }
-                while (originalValue != Interlocked.CompareExchange(ref df, newValue, originalValue));
+                while (originalValue != Interlocked.CompareExchange(ref onXrcTcMsg, newValue, originalValue));
             }
             remove
             {
@@ -75,13 +75,13 @@ namespace TalleNia.Xrc.TrustedConnection
                 XrcTcMsgHandler newValue;
                 do
                 {
-                    originalValue = df;
+                    originalValue = onXrcTcMsg;
                     newValue = (XrcTcMsgHandler)Delegate.Remove(originalValue, value);
                 }
-                while (originalValue != Interlocked.CompareExchange(ref df, newValue, originalValue));
+                while (originalValue != Interlocked.CompareExchange(ref onXrcTcMsg, newValue, originalValue));
             }
         }
-        private XrcTcMsgHandler df;
+        private XrcTcMsgHandler onXrcTcMsg;
 
         #endregion
 
@@ -299,7 +299,7 @@ namespace TalleNia.Xrc.TrustedConnection
                                     if (msgBufWritePos == msgBuf.Length)
                                     {
                                         if (readState != ReadState.ReadingBody ||
-                                            !CheckResizeReadBuffer((int)Math.Min((long)msgLen + 26 + 2, (long)msgBuf.Length * 2)))
+                                            !CheckResizeReadBuffer((int)Math.Min((long)msgLen + XrcTcMsg.HEADER_LEN + 2, (long)msgBuf.Length * 2)))
                                             ResetRead();
                                     }
                                     msgBuf[msgBufWritePos++] = readBuf[idx];
@@ -308,14 +308,14 @@ namespace TalleNia.Xrc.TrustedConnection
                                         #region ReadingHeader
 
                                         case ReadState.ReadingHeader:
-                                            if (msgBufWritePos == 26)
+                                            if (msgBufWritePos == XrcTcMsg.HEADER_LEN)
                                             {
                                                 var in_crc = XrcTcMsg.GetHeaderCrc(msgBuf);
                                                 var calc_crc = ByteShift.GetCrc16CCITT(msgBuf, 0, 24);
                                                 if (in_crc == calc_crc)
                                                 {
                                                     msgLen = (int)XrcTcMsg.GetLen(msgBuf);
-                                                    if (msgLen < 0 || msgLen > int.MaxValue - 26 - 2)
+                                                    if (msgLen < 0 || msgLen > int.MaxValue - XrcTcMsg.HEADER_LEN - 2)
                                                         ResetRead();
                                                     else if (msgLen > 0)
                                                         readState = ReadState.ReadingBody;
@@ -335,10 +335,10 @@ namespace TalleNia.Xrc.TrustedConnection
                                         #region ReadingBody
 
                                         case ReadState.ReadingBody:
-                                            if (msgBufWritePos == (26 + msgLen + 2))
+                                            if (msgBufWritePos == (XrcTcMsg.HEADER_LEN + msgLen + 2))
                                             {
-                                                var calc_crc = ByteShift.GetCrc16CCITT(msgBuf, 26, msgLen);
-                                                var in_crc = ByteShift.GetUshort(msgBuf, 26 + msgLen);
+                                                var calc_crc = ByteShift.GetCrc16CCITT(msgBuf, XrcTcMsg.HEADER_LEN, msgLen);
+                                                var in_crc = ByteShift.GetUshort(msgBuf, XrcTcMsg.HEADER_LEN + msgLen);
                                                 if (in_crc == calc_crc)
                                                 {
                                                     ProcessMessage();
@@ -443,7 +443,7 @@ namespace TalleNia.Xrc.TrustedConnection
                         lastPingReceived.Restart();
                         timeLastPingReceived = DateTime.Now;
                     }
-                    var handler = df;
+                    var handler = onXrcTcMsg;
                     if (handler != null)
                         handler(this, message);
                 }
@@ -477,10 +477,10 @@ namespace TalleNia.Xrc.TrustedConnection
                     HandleXrcTcTransResult newValue;
                     do
                     {
-                        originalValue = dg;
+                        originalValue = onTransResult;
                         newValue = (HandleXrcTcTransResult)Delegate.Combine(originalValue, value);
                     }
-                    while (originalValue != Interlocked.CompareExchange(ref dg, newValue, originalValue));
+                    while (originalValue != Interlocked.CompareExchange(ref onTransResult, newValue, originalValue));
                 }
                 remove
                 {
@@ -488,13 +488,13 @@ namespace TalleNia.Xrc.TrustedConnection
                     HandleXrcTcTransResult newValue;
                     do
                     {
-                        originalValue = dg;
+                        originalValue = onTransResult;
                         newValue = (HandleXrcTcTransResult)Delegate.Remove(originalValue, value);
                     }
-                    while (originalValue != Interlocked.CompareExchange(ref dg, newValue, originalValue));
+                    while (originalValue != Interlocked.CompareExchange(ref onTransResult, newValue, originalValue));
                 }
             }
-            private HandleXrcTcTransResult dg;
+            private HandleXrcTcTransResult onTransResult;
 
             private System.Timers.Timer timeoutTimer = new System.Timers.Timer();
             private object ResultLocker = new object();
@@ -529,8 +529,8 @@ namespace TalleNia.Xrc.TrustedConnection
                             timeoutTimer.Dispose();
                         }
                     }
-                    if (dg != null)
-                        dg(this, result);
+                    if (onTransResult != null)
+                        onTransResult(this, result);
                 }
             }
 

@@ -59,8 +59,8 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
             RegOperation = (RegOperation)str.ReadByte();
             SiteId = ByteShift.GetUshort(str);
             Timestamp = (long)ByteShift.GetUlong(str);
-            int num = ByteShift.GetUshort(str);
-            for (int i = 0; i < num; i++)
+            int groupCount = ByteShift.GetUshort(str);
+            for (int i = 0; i < groupCount; i++)
             {
                 XriUnit unit = new XriUnit();
                 unit.Decode(str);
