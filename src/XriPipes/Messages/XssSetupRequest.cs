@@ -9,7 +9,7 @@ namespace TalleNia.XriPipes.Messages
   public abstract class XssSetupRequest : XriStreamingServerMessage
   {
     /// <summary>
-    /// Same value as XSS_SETUP_REQ. Every setup variant shares it and ServerType tells them apart.
+    /// Every setup variant shares this opcode, and ServerType tells them apart.
     /// </summary>
     public const int OP_CODE = XSS_SETUP_REQ;
     
